@@ -1,0 +1,50 @@
+using System;
+using System.Linq;
+
+namespace Evvinor.Plugin.DevicePodcast
+{
+    public static class PathStringHelper
+    {
+        public static string AppendPath(string szParent, params string[] szSubPaths)
+        {
+            string szReturn = szParent.TrimEnd('\\');
+            foreach (string szSubPath in szSubPaths)
+                szReturn += "\\" + szSubPath.TrimStart('\\');
+
+            return szReturn.TrimEnd('\\');
+        }
+
+        public static string GetParent(string szPath)
+        {
+            szPath = szPath.TrimEnd('\\');
+            if (!szPath.Contains('\\'))
+                return "";
+
+            string szReturn = szPath.Substring(0, szPath.LastIndexOf('\\'));
+
+            return szReturn;
+        }
+
+        public static string GetPathName(string szPath)
+        {
+            szPath = szPath.TrimEnd('\\');
+            string szParent = GetParent(szPath);
+            if (szParent.Length == 0) return szPath;
+
+            szPath = szPath.Replace(szParent, "");
+            szPath = szPath.TrimStart('\\');
+
+            return szPath;
+        }
+
+        public static string ChangeParent(string oldParent, string newParent, string path)
+        {
+            string newPath = path;
+
+            newPath = newPath.Replace(oldParent, "");
+
+            newPath = AppendPath(newParent, newPath);
+            return newPath;
+        }
+    }
+}

@@ -1,0 +1,174 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Evvinor.Interface.Multimedia.MediaPlay;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Net.Cache;
+using System.Windows;
+using Evvinor.Plugin.DevicePodcast.Model;
+
+namespace Evvinor.Plugin.DevicePodcast
+{
+    public class DevicePodcastPlayList : PlaylistProviderBase
+    {
+        public static Hashtable hashTable = new Hashtable();
+
+        public DevicePodcastPlayList(List<ItemPodcast> podcasts)
+        {
+            List<ItemPodcast> playlist = new List<ItemPodcast>();
+            foreach (ItemPodcast p in podcasts)
+            {
+                foreach (ItemPodcast ep in p.Children)
+                {
+                    playlist.Add(ep);
+                }
+            }
+
+            Source = playlist;            
+            CurrentIndex = 0;
+        }
+
+        public override string Current
+        {
+            get
+            {
+                ItemPodcast ip = ((List<ItemPodcast>)Source)[CurrentIndex] as ItemPodcast;
+                if (null == ip.Metadata)
+                    return string.Empty;
+
+                return ip.Metadata.FilePath;
+            }
+        }
+
+        public ItemPodcast CurrentItem
+        {
+            get
+            {
+                ItemPodcast ip = ((List<ItemPodcast>)Source)[CurrentIndex] as ItemPodcast;
+                return ip;
+            }
+        }
+
+        public ItemPodcast NextItem
+        {
+            get
+            {
+                if(CurrentIndex + 1 > LastIndex)
+                    return null;
+                
+                ItemPodcast ip = ((List<ItemPodcast>)Source)[CurrentIndex + 1] as ItemPodcast;
+                
+                return ip;
+            }
+        }
+
+        public ItemPodcast PrevItem
+        {
+            get
+            {
+                if (CurrentIndex - 1 < FirstIndex)
+                    return null;
+
+                ItemPodcast ip = ((List<ItemPodcast>)Source)[CurrentIndex - 1] as ItemPodcast;
+                return ip;
+            }
+        }
+
+        public int GetIndexOf(ItemPodcast item)
+        {
+            if(item == null)
+                return -1;
+
+            int index = 0;
+            foreach (ItemPodcast ip in Source.Cast<ItemPodcast>())
+            {
+                if(ip.ID == item.ID)
+                {
+                    return index;
+                }
+                index++;
+            }
+
+            return -1;
+        }
+
+        public override BitmapImage Image
+        {
+            get
+            {
+                ItemPodcast item = CurrentItem;
+                BitmapImage imageSource = null;
+                try {
+                    if (item != null && item.Parent != null && !String.IsNullOrEmpty(item.Parent.ImageURL))
+                    {
+                        string newImageUrl = String.Empty;
+
+                        //포함되어져 있으면 통신으로 달아주고
+                        if (item.Parent.ImageURL.ToLower().Contains("http://"))
+                        {
+                            int index = item.Parent.ImageURL.IndexOf("http://");
+                            if (index >= 0)
+                            {
+                                newImageUrl = item.Parent.ImageURL.Substring(index, item.Parent.ImageURL.Length - index);
+                            }
+                        }
+                        else //그게 아니라면 로컬 path.
+                        {
+                            newImageUrl = item.Parent.ImageURL;
+                        }
+
+                        if (hashTable.Contains(newImageUrl)) 
+                        {
+                            imageSource = (BitmapImage)hashTable[newImageUrl];
+                        }
+                        else
+                        {
+                            imageSource = new BitmapImage();
+                            imageSource.BeginInit();
+                            imageSource.UriCachePolicy = new RequestCachePolicy(RequestCacheLevel.CacheIfAvailable);
+                            imageSource.CacheOption = BitmapCacheOption.OnLoad;
+                            imageSource.CreateOptions = BitmapCreateOptions.IgnoreColorProfile | BitmapCreateOptions.IgnoreImageCache;
+                            imageSource.DownloadCompleted += new EventHandler(BitmapImageDownloadCompleted);
+                            imageSource.DownloadFailed += new EventHandler<ExceptionEventArgs>(BitmapImageDownloadFailed);                           
+                            imageSource.UriSource = new Uri(newImageUrl, UriKind.RelativeOrAbsolute);
+                            imageSource.EndInit();
+
+                            hashTable.Add(newImageUrl, imageSource);
+                        }
+                    }
+                }
+                catch {
+                    imageSource = null;
+                }
+                return imageSource;
+            }
+        }
+
+        void BitmapImageDownloadFailed(object sender, ExceptionEventArgs e)
+        {
+            BitmapImage image = (BitmapImage)sender;
+            if (!image.IsDownloading)
+            {
+                image.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() =>
+                {
+                    // 실패 했을 경우 1회만 다시 다운로드 시도.
+                    image.UriSource = new Uri(image.UriSource.ToString(), UriKind.RelativeOrAbsolute);
+                }));
+            }
+
+            image.DownloadCompleted -= new EventHandler(BitmapImageDownloadCompleted);
+            image.DownloadFailed -= new EventHandler<ExceptionEventArgs>(BitmapImageDownloadFailed);
+        }
+
+        void BitmapImageDownloadCompleted(object sender, EventArgs e)
+        {
+            BitmapImage image = (BitmapImage)sender;
+
+            image.DownloadCompleted -= new EventHandler(BitmapImageDownloadCompleted);
+            image.DownloadFailed -= new EventHandler<ExceptionEventArgs>(BitmapImageDownloadFailed);
+            image.Freeze();
+        }
+    }
+}
