@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Podcaster;
-using Evvinor.Controls.UIComponents.Model;
-using Evvinor.Controls.UIComponents.Control.DataGridHelper;
 using Evvinor.Interface.Multimedia.Podcast;
 
 namespace Evvinor.Plugin.DevicePodcast

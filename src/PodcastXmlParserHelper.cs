@@ -6,10 +6,8 @@ using Evvinor.Interface.Device;
 using Evvinor.Interface.Multimedia;
 using System.Xml;
 using System.IO;
-using Evvinor.Command.Util;
 using System.Xml.Serialization;
 using Evvinor.Interface.Util;
-using Podcaster;
 using Evvinor.Interface.Multimedia.Podcast;
 
 namespace Evvinor.Plugin.DevicePodcast

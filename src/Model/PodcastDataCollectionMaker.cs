@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Evvinor.CM.Device.PC;
 using Evvinor.Plugin.DevicePodcast.Model;
 
 namespace Evvinor.Plugin.DevicePodcast.Model

@@ -9,7 +9,6 @@ using Evvinor.Interface.Multimedia.Metadata;
 using System.Threading;
 using System.IO;
 using Evvinor.Interface.MainUI;
-using Evvinor.Plugin.DevicePodcast.Delegate;
 using System.Windows;
 using Evvinor.Interface.Multimedia.MediaPlay;
 using System.Windows.Threading;
@@ -574,7 +573,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                         })).Start();
         }
 
-        public void SaveToDevice(PodcastDataCollection collection, IDeviceInfo devInfoSouce, IDeviceConnectionInfo connInfoDestination, 
+        public override void SaveToDevice(PodcastDataCollection collection, IDeviceInfo devInfoSouce, IDeviceConnectionInfo connInfoDestination, 
             TransferEndCallback transferEndCallback)
         {
             string targetRootPCTemp = "C:\\Temp\\MTPPodcastTemp";
@@ -636,6 +635,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
 
                 targetPodcastCollection.Add(podcastData);
             }
+            TransferToDevice(targetPodcastCollection, connInfoDestination, transferEndCallback);
         }
         #endregion
     }

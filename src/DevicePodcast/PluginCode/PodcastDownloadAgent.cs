@@ -7,7 +7,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Text;
 using System.Linq;
-using Evvinor.UI;
 using Evvinor.Interface.Multimedia;
 using Evvinor.Interface.Multimedia.Metadata;
 
@@ -22,7 +21,9 @@ namespace Evvinor.Plugin.DevicePodcast
 
         ObservableCollection<PodcastDownloadInfo> downloadingPostQueue = new ObservableCollection<PodcastDownloadInfo>();
 
-        DevicePodcastVM devicePodcastVM;
+        // Kept as object: a field of the VM's (WPF) type would keep this class from loading without WPF (tests under Mono).
+        object _devicePodcastVM;
+        DevicePodcastVM devicePodcastVM { get { return (DevicePodcastVM)_devicePodcastVM; } set { _devicePodcastVM = value; } }
 
         List<PodcastDownloadTask> _standbyDownloadTask = new List<PodcastDownloadTask>();
 

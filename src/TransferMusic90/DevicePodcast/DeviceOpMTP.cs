@@ -6,7 +6,6 @@ using Evvinor.Interface.Multimedia.Metadata;
 using Evvinor.Interface.Util;
 using Evvinor.Locale.Resources;
 using Evvinor.Plugin.DevicePodcast.Model;
-using Evvinor.Plugin.DevicePodcast.View;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -713,7 +712,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
             Th.Start();
         }
 
-        public void SaveToDevice(PodcastDataCollection collection, IDeviceInfo devInfoSouce, IDeviceConnectionInfo connInfoDestination, TransferEndCallback transferEndCallback)
+        public override void SaveToDevice(PodcastDataCollection collection, IDeviceInfo devInfoSouce, IDeviceConnectionInfo connInfoDestination, TransferEndCallback transferEndCallback)
         {
             string DefaultFolder = @"C:\Temp\MTPPodcastTemp";
             TransferEndCallback localTransferEndCallback = new TransferEndCallback(TransferPCTempEnd);
@@ -742,7 +741,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
             DirectoryInfo[] folders = TempFolder.GetDirectories();
 
             PodcastDataCollection collection = new PodcastDataCollection();
-            collection.DropSource = DragFromType.PC;
+            collection.DropSource = DragFromType.FromPC;
 
             foreach (DirectoryInfo folder in folders)
             {
@@ -769,6 +768,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                 data.PostMediaPaths = listSource.ToArray();
                 collection.Add(data);
             }
+            TransferToDevice(collection, connInfoDestination, transferEndCallback);
 
         }
 

@@ -9,7 +9,6 @@ using Evvinor.UI.Dialogs;
 using Evvinor.Locale.Resources;
 using System.Diagnostics;
 using Evvinor.Interface.Multimedia.MediaPlay;
-using Evvinor.Interface.Localize;
 using System.Windows.Threading;
 using Evvinor.Interface.MainUI;
 using System.Windows;

@@ -65,6 +65,7 @@ namespace Evvinor.Plugin.DevicePodcast
 
         public void CancelDownload()
         {
+            DownloadCanceled?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -11,10 +11,10 @@ using System.Windows.Controls;
 
 namespace Evvinor.Plugin.DevicePodcast
 {
-    public class PodcastDragAndDropHelper_Old : IDropTarget, IDragSource
+    public class PodcastDragAndDropHelper : IDropTarget, IDragSource
     {
         private DevicePodcastVM _devicePodcastVM;
-        public PodcastDragAndDropHelper_Old(DevicePodcastVM vm)
+        public PodcastDragAndDropHelper(DevicePodcastVM vm)
         {
             this._devicePodcastVM = vm;
         }
@@ -136,7 +136,7 @@ namespace Evvinor.Plugin.DevicePodcast
             {
                 DropCallBackObject podcastDropObj = dropCallbackObj as DropCallBackObject;
                 if (podcastDropObj == null) return;
-                podcastDropObj.DoDropToDevice(conn);
+                podcastDropObj.DoDropToDevice(conn, this._devicePodcastVM);
             }
         }
 
@@ -213,8 +213,9 @@ namespace Evvinor.Plugin.DevicePodcast
                 return true;
             }
 
-            public bool DoDropToDevice(IDeviceConnectionInfo destinationConnInfo)
+            public bool DoDropToDevice(IDeviceConnectionInfo destinationConnInfo, DevicePodcastVM targetVM)
             {
+                targetVM.PasteAction(destinationConnInfo, (PodcastDataObject)new Converters.PodcastCollectionToPodcastDataObjet().Convert(this._data, null, null, null));
                 return true;
             }
             private void TransferFinishCallback(List<string> transferredFileList)

@@ -1,0 +1,7 @@
+namespace Evvinor.Plugin.DevicePodcast.Model
+{
+    public class ItemBase
+    {
+        public int ID { get; set; }
+    }
+}

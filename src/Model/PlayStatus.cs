@@ -1,0 +1,9 @@
+namespace Evvinor.Plugin.DevicePodcast.Model
+{
+    public enum PlayStatus
+    {
+        Stop,
+        Play,
+        Pause
+    }
+}

@@ -1,0 +1,146 @@
+// Stand-in for the Evvinor host (player): plays the source with WPF's MediaPlayer and raises the player events.
+using System;
+using System.IO;
+using System.Windows.Media;
+using Evvinor.Interface.Multimedia;
+using Evvinor.Interface.Multimedia.MediaPlay;
+
+namespace Evvinor.HostStandIn
+{
+    public class StandInPlayer : IPlayerControl
+    {
+        private readonly MediaPlayer _player = new MediaPlayer();
+        private readonly IFileFormatManager _fileFormatManager;
+        private string _source;
+
+        public StandInPlayer(IFileFormatManager fileFormatManager)
+        {
+            this._fileFormatManager = fileFormatManager;
+            this._player.MediaEnded += (sender, e) =>
+            {
+                this.IsPlaying = false;
+                this.Stopped?.Invoke(this);
+            };
+            this._player.MediaFailed += (sender, e) =>
+            {
+                this.IsPlaying = false;
+                this.Failed?.Invoke(this, e.ErrorException);
+            };
+            this.ResetMediaPlayControl();
+        }
+
+        public string Source
+        {
+            get { return this._source; }
+            set
+            {
+                if (this._source == value)
+                {
+                    return;
+                }
+                this.IsPlaying = false;
+                this.Open(value);
+            }
+        }
+
+        public EMediaType MediaType => this._source == null ? EMediaType.Unknown : this._fileFormatManager.RetrieveFileMediaType(this._source);
+        public IPlaylistProvider PlayListProvider { get; set; }
+        public bool IsPlaying { get; private set; }
+        public object OwnerPlugin { get; set; }
+        public string DisplayMessageMain { get; set; }
+        public bool EnablePlayPauseButton { get; set; }
+        public bool IsEnableNextButton { get; set; }
+        public bool IsEnablePrevButton { get; set; }
+        public bool IsEnablePlayTypeButton { get; set; }
+        public bool IsEnableRepeatButton { get; set; }
+
+        public event Action<IMediaPlayControl> Played;
+        public event Action<IMediaPlayControl> Paused;
+        public event Action<IMediaPlayControl> Stopped;
+        public event Action<IMediaPlayControl, Exception> Failed;
+        public event Action PlayButtonClicked;
+        public event Action<IPlayListControl, string> NextItemPlayed;
+        public event Action<IPlayListControl, string> PrevItemPlayed;
+        public event Action<IPlayListControl, int, string> SpecificItemPlayed;
+        public event Action<IPlayerControl, RepeatTypeEnum> RepeatTypeChanged;
+
+        // Played is raised when playing starts, not when Play is called while playing.
+        public void Play()
+        {
+            if (this._source == null || this.IsPlaying)
+            {
+                return;
+            }
+            this._player.Play();
+            this.IsPlaying = true;
+            this.Played?.Invoke(this);
+        }
+
+        public void Pause()
+        {
+            this._player.Pause();
+            this.IsPlaying = false;
+            this.Paused?.Invoke(this);
+        }
+
+        public void Close()
+        {
+            this._player.Stop();
+            this.IsPlaying = false;
+            this.Stopped?.Invoke(this);
+        }
+
+        public void ResetMediaPlayControl()
+        {
+            this.DisplayMessageMain = string.Empty;
+            this.EnablePlayPauseButton = true;
+            this.IsEnableNextButton = true;
+            this.IsEnablePrevButton = true;
+            this.IsEnablePlayTypeButton = true;
+            this.IsEnableRepeatButton = true;
+        }
+
+        // The host player's own buttons, for a host window to call.
+        public void ClickPlay()
+        {
+            this.PlayButtonClicked?.Invoke();
+        }
+
+        public void ClickNext()
+        {
+            this.PlayListItem(1, this.NextItemPlayed);
+        }
+
+        public void ClickPrevious()
+        {
+            this.PlayListItem(-1, this.PrevItemPlayed);
+        }
+
+        private void PlayListItem(int offset, Action<IPlayListControl, string> itemPlayed)
+        {
+            IPlaylistProvider list = this.PlayListProvider;
+            if (list == null || list.CurrentIndex + offset < list.FirstIndex || list.CurrentIndex + offset > list.LastIndex)
+            {
+                return;
+            }
+            list.CurrentIndex += offset;
+            this.Open(list.Current);
+            this._player.Play();
+            this.IsPlaying = true;
+            itemPlayed?.Invoke(this, this._source);
+        }
+
+        private void Open(string source)
+        {
+            this._source = source;
+            if (source == null)
+            {
+                this._player.Close();
+            }
+            else
+            {
+                this._player.Open(new Uri(Path.GetFullPath(source)));
+            }
+        }
+    }
+}
