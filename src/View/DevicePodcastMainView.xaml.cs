@@ -29,7 +29,7 @@ namespace Evvinor.Plugin.DevicePodcast
             vm.SeachTextBox = this.ui_tb_search;
         }
 
-        // A double click expands or collapses a channel and plays an episode.
+        // A double click expands or collapses a channel.
         private void OnListMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             DevicePodcastVM vm = this.DataContext as DevicePodcastVM;
@@ -44,10 +44,6 @@ namespace Evvinor.Plugin.DevicePodcast
             if ((bool)row["PodcastEpisode"] == false)
             {
                 vm.ExpandPodcast(id, !vm.GetPodcastExpand(id));
-            }
-            else if (vm.OpenCommand.CanExecute(null))
-            {
-                vm.OpenCommand.Execute(null);
             }
         }
 

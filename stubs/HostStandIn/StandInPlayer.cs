@@ -100,36 +100,6 @@ namespace Evvinor.HostStandIn
             this.IsEnableRepeatButton = true;
         }
 
-        // The host player's own buttons, for a host window to call.
-        public void ClickPlay()
-        {
-            this.PlayButtonClicked?.Invoke();
-        }
-
-        public void ClickNext()
-        {
-            this.PlayListItem(1, this.NextItemPlayed);
-        }
-
-        public void ClickPrevious()
-        {
-            this.PlayListItem(-1, this.PrevItemPlayed);
-        }
-
-        private void PlayListItem(int offset, Action<IPlayListControl, string> itemPlayed)
-        {
-            IPlaylistProvider list = this.PlayListProvider;
-            if (list == null || list.CurrentIndex + offset < list.FirstIndex || list.CurrentIndex + offset > list.LastIndex)
-            {
-                return;
-            }
-            list.CurrentIndex += offset;
-            this.Open(list.Current);
-            this._player.Play();
-            this.IsPlaying = true;
-            itemPlayed?.Invoke(this, this._source);
-        }
-
         private void Open(string source)
         {
             this._source = source;

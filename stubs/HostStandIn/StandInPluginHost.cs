@@ -24,10 +24,10 @@ namespace Evvinor.HostStandIn
             this.PluginTree = new StandInPluginTree();
         }
 
-        // Typed as the stand-ins, so that a host window reaches the WPF Menu, the player's buttons and the task list.
+        // Typed as the stand-in, so that a host window reaches its WPF Menu.
         public StandInMainMenu MainMenu { get; private set; }
-        public StandInPlayer Player { get; private set; }
-        public StandInProgressManager ProgressManager { get; private set; }
+        public IPlayerControl Player { get; private set; }
+        public IProgressManager ProgressManager { get; private set; }
         public IMetadataManager MetadataManager { get; private set; }
         public IFileFormatManager FileFormatManager { get; private set; }
         public IMyfreeCodecChecker MyfreeCodecChecker { get; private set; }
@@ -37,7 +37,5 @@ namespace Evvinor.HostStandIn
         public IPluginTree PluginTree { get; private set; }
 
         IMainMenu IPluginHost.MainMenu => this.MainMenu;
-        IPlayerControl IPluginHost.Player => this.Player;
-        IProgressManager IPluginHost.ProgressManager => this.ProgressManager;
     }
 }

@@ -12,7 +12,7 @@ namespace Evvinor.HostStandIn
 {
     public class StandInProgressManager : IProgressManager
     {
-        public List<ITaskProvider> Tasks { get; } = new List<ITaskProvider>();
+        private readonly List<ITaskProvider> Tasks = new List<ITaskProvider>();
 
         public void RegisterTask(ITaskProvider task)
         {
