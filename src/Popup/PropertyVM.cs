@@ -1,4 +1,3 @@
-using System.Linq;
 using Evvinor.Plugin.DevicePodcast.Model;
 
 namespace Evvinor.Plugin.DevicePodcast.Popup
@@ -27,13 +26,9 @@ namespace Evvinor.Plugin.DevicePodcast.Popup
 
         public int EpisodeCount => this._item.Children.Count;
 
-        public string Length => PopupFormat.Duration(this._item.Episode
-            ? this._item.PodcastPlayDuration
-            : this._item.Children.Sum(e => e.PodcastPlayDuration));
+        public string Length => PopupFormat.Duration(this._item.PodcastPlayDuration);
 
-        public string Size => PopupFormat.Size(this._item.Episode
-            ? this._item.PodcastFileSize
-            : this._item.Children.Sum(e => e.PodcastFileSize));
+        public string Size => PopupFormat.Size(this._item.PodcastFileSize);
 
         public string ReleaseDate => this._item.PodcastReleaseDate.ToString("yyyy-MM-dd");
 
