@@ -1,13 +1,10 @@
 // Example host: does the Evvinor host's part for the DevicePodcast plug-in and no more,
-// on a device that is a folder of this PC (see README).
+// on devices that are folders of this PC (see README).
 using System;
+using System.Collections.Generic;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Data;
 using Evvinor.HostStandIn;
 using Evvinor.Interface.Device;
-using Evvinor.Interface.Multimedia.Podcast;
-using Evvinor.Plugin.DevicePodcast;
 
 namespace DevicePodcast.Example
 {
@@ -18,51 +15,19 @@ namespace DevicePodcast.Example
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: DevicePodcast.Example <device folder> [MSC|Physical|MODEM]");
+                Console.WriteLine("usage: DevicePodcast.Example <device folder> [MSC|Physical|MODEM] [<device folder> <mode>]...");
                 return;
             }
-            ConnectionMode mode = args.Length > 1 ? (ConnectionMode)Enum.Parse(typeof(ConnectionMode), args[1], true) : ConnectionMode.MSC;
 
             Application app = new Application();
-            StandInDeviceHost deviceHost = new StandInDeviceHost(args[0], mode);
-            StandInPluginHost pluginHost = new StandInPluginHost(deviceHost);
-            DevicePodcastPlugin plugin = new DevicePodcastPlugin(pluginHost, deviceHost);
-            plugin.LoadPlugin();
-
-            TextBox feedUrl = new TextBox { Width = 500 };
-            Button send = new Button { Content = "Send podcast to device" };
-            send.Click += (s, e) =>
+            List<StandInDeviceHost> deviceHosts = new List<StandInDeviceHost>();
+            for (int i = 0; i < args.Length; i += 2)
             {
-                SendPodcastChannel channel = new SendPodcastChannel();
-                channel.FeedUri = feedUrl.Text;
-                channel.IsSubscription = true;
-                channel.DeviceConnectionInfo = deviceHost.DeviceHelper.Device.DeviceConnectionList[0];
-                plugin.OnReceivePluginMessage(channel);
-            };
-            StackPanel feedPanel = new StackPanel { Orientation = Orientation.Horizontal };
-            feedPanel.Children.Add(feedUrl);
-            feedPanel.Children.Add(send);
-
-            TextBlock statusBar = new TextBlock();
-            statusBar.SetBinding(TextBlock.TextProperty, new Binding("StatusBarMessage") { Source = plugin });
-
-            DockPanel dock = new DockPanel();
-            DockPanel.SetDock(pluginHost.MainMenu.Menu, Dock.Top);
-            DockPanel.SetDock(feedPanel, Dock.Top);
-            DockPanel.SetDock(statusBar, Dock.Bottom);
-            dock.Children.Add(pluginHost.MainMenu.Menu);
-            dock.Children.Add(feedPanel);
-            dock.Children.Add(statusBar);
-            dock.Children.Add(plugin.MainView);
-
-            Window window = new Window { Title = plugin.PluginName, Width = 1100, Height = 700, Content = dock };
-            window.Closing += (s, e) =>
-            {
-                plugin.IsReadyToClose();
-                plugin.UnloadPlugin();
-                plugin.Dispose();
-            };
-            app.Run(window);
+                ConnectionMode mode = i + 1 < args.Length ? (ConnectionMode)Enum.Parse(typeof(ConnectionMode), args[i + 1], true) : ConnectionMode.MSC;
+                deviceHosts.Add(new StandInDeviceHost(args[i], mode));
+            }
+            StandInPluginHost pluginHost = new StandInPluginHost(deviceHosts);
+            app.Run(new HostWindow(pluginHost, deviceHosts));
         }
     }
 }

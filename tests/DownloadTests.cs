@@ -66,9 +66,12 @@ public class DownloadTests
             }
         }
 
-        PodcastFeedTask unreachable = Fetch("http://127.0.0.1:" + FreePort() + "/feed.xml");
-        Assert.Null(unreachable.ChannelInfo);
-        Assert.Equal(UpdateResult.Fail, unreachable.IsSuccess);
+        foreach (string url in new[] { "http://127.0.0.1:" + FreePort() + "/feed.xml", "", "no address" })
+        {
+            PodcastFeedTask unreachable = Fetch(url);
+            Assert.Null(unreachable.ChannelInfo);
+            Assert.Equal(UpdateResult.Fail, unreachable.IsSuccess);
+        }
     }
 
     [Fact]

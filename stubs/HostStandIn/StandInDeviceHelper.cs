@@ -1,9 +1,12 @@
 // Stand-in for the Evvinor host (device helper): works on the device's storage folders and answers each call
 // synchronously on the calling thread. MSC device paths are PC paths; Physical and MODEM device paths are
-// relative to the storage folder ("\Podcast\Channel\a.mp3").
+// relative to the storage folder ("\Podcast\Channel\a.mp3"). As the host does for a connected device, it raises
+// FileEvent ADD on the UI thread for each file that appears on a storage, whoever writes it.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Threading;
 using Evvinor.Interface.Device;
 using Evvinor.Interface.Multimedia;
 
@@ -11,9 +14,20 @@ namespace Evvinor.HostStandIn
 {
     public class StandInDeviceHelper : IDeviceHelper
     {
+        private readonly List<FileSystemWatcher> _watchers = new List<FileSystemWatcher>();
+
         public StandInDeviceHelper(IDeviceInfo device)
         {
             this.Device = device;
+            Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
+            foreach (IDeviceConnectionInfo conn in device.DeviceConnectionList)
+            {
+                FileSystemWatcher watcher = new FileSystemWatcher(conn.Drive) { IncludeSubdirectories = true };
+                watcher.Created += (sender, e) => dispatcher.BeginInvoke(new Action(() =>
+                    this.FileEvent?.Invoke(this, new FileServiceEventArgs { EventMode = EventMode.ADD, FileInfo = MakeFileInfo(conn, e.FullPath) })));
+                watcher.EnableRaisingEvents = true;
+                this._watchers.Add(watcher);
+            }
         }
 
         public IDeviceInfo Device { get; private set; }
@@ -90,8 +104,7 @@ namespace Evvinor.HostStandIn
 
         public void GetMetaDataForMTP(IDeviceConnectionInfo conn, string devicePath, ExecCallback callback)
         {
-            FileInfo file = new FileInfo(ToPCPath(conn, devicePath));
-            StandInMetaDataInfo metaData = new StandInMetaDataInfo(devicePath, file.Exists ? file.Length : 0);
+            StandInMetaDataInfo metaData = new StandInMetaDataInfo(devicePath, new FileInfo(ToPCPath(conn, devicePath)));
             if (callback != null)
             {
                 callback(new CallbackInfo { Status = CallStatus.Running, MetaDataInfo = metaData });
@@ -136,7 +149,6 @@ namespace Evvinor.HostStandIn
                     continue;
                 }
                 FileInfo_ fileInfo = MakeFileInfo(conn, target);
-                this.FileEvent?.Invoke(this, new FileServiceEventArgs { EventMode = EventMode.ADD, FileInfo = fileInfo });
                 if (!Call(callback, CallStatus.AddFile, fileInfo) || !Call(callback, CallStatus.Progress, null, (i + 1) * 100 / sources.Length))
                 {
                     return;
@@ -196,7 +208,8 @@ namespace Evvinor.HostStandIn
             return new FileInfo_
             {
                 Path = conn == null ? pcPath : ToDevicePath(conn, pcPath),
-                Size = file.Length,
+                IsDirectory = Directory.Exists(pcPath),
+                Size = file.Exists ? file.Length : 0,
                 ModifiedTime = file.LastWriteTime,
                 ConInfo = conn
             };

@@ -1,19 +1,30 @@
-// Stand-in for the Evvinor host (device helper): the metadata an MTP device reports for a file (only path and size here).
+// Stand-in for the Evvinor host (device helper): the metadata an MTP device reports for a file: path, size, and the
+// length, bit rate, sampling rate and codecs that StandInMetadataManager reads from the file.
+using System.IO;
 using Evvinor.Interface.Device;
 
 namespace Evvinor.HostStandIn
 {
     public class StandInMetaDataInfo : IMetaDataInfo_
     {
-        public StandInMetaDataInfo(string sourcePath, long fileSize)
+        public StandInMetaDataInfo(string sourcePath, FileInfo file)
         {
             this.SourcePath = sourcePath;
-            this.FileSize = fileSize;
+            this.FileSize = file.Exists ? file.Length : 0;
+            TagLib.Properties properties = file.Exists ? StandInMetadataManager.ReadProperties(file.FullName) : null;
+            if (properties != null)
+            {
+                this.Duration = StandInMetadataManager.Seconds(properties);
+                this.Bitrate = properties.AudioBitrate;
+                this.Samplingrate = properties.AudioSampleRate;
+                this.AudioCodec = StandInMetadataManager.CodecName(properties, TagLib.MediaTypes.Audio);
+                this.VideoCodec = StandInMetadataManager.CodecName(properties, TagLib.MediaTypes.Video);
+            }
         }
 
         public string SourcePath { get; private set; }
         public long FileSize { get; private set; }
-        public long Duration => 0;
+        public long Duration { get; private set; }
         public string AlbumTitle => string.Empty;
         public string AlbumArtist => string.Empty;
         public string AlbumGenre => string.Empty;
@@ -22,9 +33,9 @@ namespace Evvinor.HostStandIn
         public string Composer => string.Empty;
         public string Year => string.Empty;
         public string Description => string.Empty;
-        public string AudioCodec => string.Empty;
-        public string VideoCodec => string.Empty;
-        public int Bitrate => 0;
-        public int Samplingrate => 0;
+        public string AudioCodec { get; private set; } = string.Empty;
+        public string VideoCodec { get; private set; } = string.Empty;
+        public int Bitrate { get; private set; }
+        public int Samplingrate { get; private set; }
     }
 }

@@ -1,7 +1,10 @@
 // Stand-in for the Evvinor host (host services): progress tasks, metadata, file formats, folders, device center.
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
+using System.Windows.Threading;
 using Evvinor.Interface.Device;
 using Evvinor.Interface.Framework;
 using Evvinor.Interface.MainUI;
@@ -10,24 +13,21 @@ using Evvinor.Interface.Multimedia.Metadata;
 
 namespace Evvinor.HostStandIn
 {
+    // The tasks that the host window shows; registered and deregistered from any thread, changed on the UI thread.
     public class StandInProgressManager : IProgressManager
     {
-        private readonly List<ITaskProvider> Tasks = new List<ITaskProvider>();
+        private readonly Dispatcher _dispatcher = Dispatcher.CurrentDispatcher;
+
+        public ObservableCollection<ITaskProvider> Tasks { get; } = new ObservableCollection<ITaskProvider>();
 
         public void RegisterTask(ITaskProvider task)
         {
-            lock (this.Tasks)
-            {
-                this.Tasks.Add(task);
-            }
+            this._dispatcher.BeginInvoke(new Action(() => this.Tasks.Add(task)));
         }
 
         public void DeRegisterTask(ITaskProvider task)
         {
-            lock (this.Tasks)
-            {
-                this.Tasks.Remove(task);
-            }
+            this._dispatcher.BeginInvoke(new Action(() => this.Tasks.Remove(task)));
         }
     }
 
@@ -67,7 +67,8 @@ namespace Evvinor.HostStandIn
             return string.Format("{0}:{1:00}:{2:00}", (int)length.TotalHours, length.Minutes, length.Seconds);
         }
 
-        // File name, path and size from the file; the stand-in reads no tags, so the duration stays 0.
+        // File name, path and size from the file; length (seconds), bit rate (kbps), sampling rate and codecs
+        // from its media properties (TagLib#). A file that TagLib# cannot read keeps 0 and no codec.
         private static T Read<T>(string filePath) where T : MetadataBase, new()
         {
             FileInfo file = new FileInfo(filePath);
@@ -75,7 +76,57 @@ namespace Evvinor.HostStandIn
             {
                 return null;
             }
-            return new T { FilePath = filePath, FileName = file.Name, FileSize = file.Length };
+            T metadata = new T { FilePath = filePath, FileName = file.Name, FileSize = file.Length };
+            TagLib.Properties properties = ReadProperties(filePath);
+            AudioMetadata audio = metadata as AudioMetadata;
+            VideoMetadata video = metadata as VideoMetadata;
+            if (properties != null && audio != null)
+            {
+                audio.Duration = Seconds(properties);
+                audio.BitRate = properties.AudioBitrate;
+                audio.SamplingRate = properties.AudioSampleRate;
+                audio.Codec = CodecName(properties, TagLib.MediaTypes.Audio);
+            }
+            else if (properties != null && video != null)
+            {
+                video.Duration = Seconds(properties);
+                video.BitRate = video.Duration > 0 ? (int)(file.Length * 8 / 1000 / video.Duration) : 0;
+                video.AudioCodec = CodecName(properties, TagLib.MediaTypes.Audio);
+                video.Codec = CodecName(properties, TagLib.MediaTypes.Video);
+            }
+            return metadata;
+        }
+
+        internal static TagLib.Properties ReadProperties(string filePath)
+        {
+            try
+            {
+                using (TagLib.File file = TagLib.File.Create(filePath))
+                {
+                    return file.Properties;
+                }
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        internal static long Seconds(TagLib.Properties properties)
+        {
+            return (long)Math.Round(properties.Duration.TotalSeconds);
+        }
+
+        internal static string CodecName(TagLib.Properties properties, TagLib.MediaTypes mediaType)
+        {
+            foreach (TagLib.ICodec codec in properties.Codecs)
+            {
+                if (codec != null && (codec.MediaTypes & mediaType) != 0)
+                {
+                    return codec.Description;
+                }
+            }
+            return string.Empty;
         }
     }
 
@@ -121,27 +172,30 @@ namespace Evvinor.HostStandIn
 
     public class StandInDeviceCenter : IDeviceCenter
     {
-        private readonly IDeviceHelper _deviceHelper;
+        private readonly List<IDeviceHelper> _deviceHelpers;
 
-        public StandInDeviceCenter(IDeviceHelper deviceHelper)
+        public StandInDeviceCenter(IEnumerable<IDeviceHelper> deviceHelpers)
         {
-            this._deviceHelper = deviceHelper;
-            this.Devices = new List<IDeviceInfo> { deviceHelper.Device };
+            this._deviceHelpers = deviceHelpers.ToList();
+            this.Devices = this._deviceHelpers.Select(deviceHelper => deviceHelper.Device).ToList();
         }
 
         public List<IDeviceInfo> Devices { get; private set; }
 
         public IDeviceHelper GetDeviceHelper(IDeviceInfo device)
         {
-            return device == this._deviceHelper.Device ? this._deviceHelper : null;
+            return this._deviceHelpers.FirstOrDefault(deviceHelper => deviceHelper.Device == device);
         }
     }
 
+    // The host window's sidebar: GotoPlugin selects the plug-in's entry there.
     public class StandInPluginTree : IPluginTree
     {
-        // The stand-in shows one plug-in only: there is no tree to move in.
+        public event Action<PluginBase> PluginSelected;
+
         public void GotoPlugin(PluginBase plugin)
         {
+            this.PluginSelected?.Invoke(plugin);
         }
     }
 }

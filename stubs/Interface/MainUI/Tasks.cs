@@ -1,5 +1,6 @@
 // Stand-in for the Evvinor host (Evvinor.Interface.MainUI): progress tasks shown by the host.
 using System;
+using System.ComponentModel;
 
 namespace Evvinor.Interface.MainUI
 {
@@ -12,17 +13,40 @@ namespace Evvinor.Interface.MainUI
         void Abort();
     }
 
-    public class TaskProvider : ITaskProvider
+    // Title and Progress notify the host's task list, from whichever thread sets them.
+    public class TaskProvider : ITaskProvider, INotifyPropertyChanged
     {
+        private string _title;
+        private int _progress;
+
         public TaskProvider(string title)
         {
             this.Title = title;
         }
 
-        public string Title { get; set; }
-        public int Progress { get; set; }
+        public string Title
+        {
+            get { return this._title; }
+            set
+            {
+                this._title = value;
+                this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Title"));
+            }
+        }
+
+        public int Progress
+        {
+            get { return this._progress; }
+            set
+            {
+                this._progress = value;
+                this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Progress"));
+            }
+        }
+
         public bool IsAborted { get; private set; }
         public event Action<ITaskProvider> Aborted;
+        public event PropertyChangedEventHandler PropertyChanged;
 
         public void Abort()
         {

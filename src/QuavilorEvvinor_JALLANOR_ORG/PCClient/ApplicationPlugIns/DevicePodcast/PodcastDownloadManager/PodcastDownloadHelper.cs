@@ -30,9 +30,19 @@ namespace Evvinor.Plugin.DevicePodcast
         /// <summary>
         /// Fetches feedTask.Url asynchronously; Completed is raised on the caller's SynchronizationContext
         /// (WebClient posts its completion there) with ChannelInfo null when the answer is no RSS feed.
+        /// An address that is no URI ends the same way, at once.
         /// </summary>
         public void AsyncFeedRss(PodcastFeedTask feedTask)
         {
+            Uri uri;
+            if (!Uri.TryCreate(feedTask.Url, UriKind.Absolute, out uri))
+            {
+                PodcastLog.Log("[DevicePodcast : AsyncFeedRss] no address: " + feedTask.Url);
+                feedTask.ChannelInfo = null;
+                feedTask.IsSuccess = UpdateResult.Fail;
+                feedTask.CallCompleted();
+                return;
+            }
             WebClient client = new WebClient();
             client.DownloadDataCompleted += delegate (object sender, DownloadDataCompletedEventArgs e)
             {
@@ -52,7 +62,7 @@ namespace Evvinor.Plugin.DevicePodcast
                 feedTask.IsSuccess = feedTask.ChannelInfo != null ? UpdateResult.Success : UpdateResult.Fail;
                 feedTask.CallCompleted();
             };
-            client.DownloadDataAsync(new Uri(feedTask.Url));
+            client.DownloadDataAsync(uri);
         }
 
         private static PodcastChannelInfo ParseRss(XDocument doc, string url)
