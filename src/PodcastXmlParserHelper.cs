@@ -147,12 +147,15 @@ namespace Evvinor.Plugin.DevicePodcast
             {
                 foreach (XmlNode node in postGuidList[postInfo.Guid].ChildNodes)
                 {
-                    XmlNode newNode = node[node.Name];
+                    XmlNode newNode = postNew[node.Name];
                     if (newNode == null) continue;
                     node.InnerText = postNew[node.Name].InnerText;
                 }
             }
-            doc.LastChild.AppendChild(doc.ImportNode(postNew, true));
+            else
+            {
+                doc.LastChild.AppendChild(doc.ImportNode(postNew, true));
+            }
             doc.Save(xmlPath);
 
             return xmlPath;

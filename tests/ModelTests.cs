@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Evvinor.Interface.Multimedia.Metadata;
 using Evvinor.Plugin.DevicePodcast;
 using Evvinor.Plugin.DevicePodcast.Model;
@@ -92,6 +93,29 @@ public class ModelTests
             ItemPodcast reread = PodcastXMLParseHelper.ParseItemPodcast(File.ReadAllText(path), ref luid);
             Assert.Equal("Tech Talk", reread.PodcastName);
             Assert.Equal(new[] { "Go Video" }, reread.Children.Select(e => e.PodcastName));
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
+    public void MergingAnEpisodeAlreadyInTheChannelXmlUpdatesItsPost()
+    {
+        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+        File.WriteAllText(path, ChannelXml("a.jpg"));
+        try
+        {
+            PodcastEpisodeItem sent = new PodcastEpisodeItem { Guid = "g1", Title = "Rust Weekly 2", Type = "audio/mpeg", FilePath = "rust_001.mp3" };
+            typeof(PodcastXmlParserHelper).GetMethod("GetPodcastXmlMergeFile", BindingFlags.NonPublic | BindingFlags.Instance,
+                    null, new[] { typeof(string), typeof(PodcastChannelInfo), typeof(PodcastEpisodeItem) }, null)
+                .Invoke(new PodcastXmlParserHelper(null), new object[] { path, new PodcastChannelInfo { Title = "Tech Talk" }, sent });
+
+            int luid = 1;
+            ItemPodcast reread = PodcastXMLParseHelper.ParseItemPodcast(File.ReadAllText(path), ref luid);
+            Assert.Equal(new[] { "Rust Weekly 2", "Go Video" }, reread.Children.Select(e => e.PodcastName));
+            Assert.Equal("rust_001.mp3", reread.Children[0].MediaFileName);
         }
         finally
         {

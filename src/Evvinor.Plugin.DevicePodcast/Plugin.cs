@@ -71,6 +71,7 @@ namespace Evvinor.Plugin.DevicePodcast
                 }
                 
 
+                UnSetPlayerHandler();
                 Player.Stopped -= Player_Stopped;
                 Player.Failed -= Player_Failed;
                 Player.NextItemPlayed -= Player_NextItemPlayed;
@@ -547,6 +548,8 @@ namespace Evvinor.Plugin.DevicePodcast
                 {
                     case RepeatTypeEnum.All:
                         IPlaylistProvider plist = Player.PlayListProvider;
+                        if (plist == null)
+                            break;
 
                         if (plist.CurrentIndex == plist.LastIndex)
                             Player.IsEnableNextButton = false;

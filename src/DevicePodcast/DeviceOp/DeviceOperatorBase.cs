@@ -21,6 +21,8 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
         protected DevicePodcastVM _vm;
         protected EventWaitHandle _transferWaitHandler = new EventWaitHandle(false, EventResetMode.ManualReset);
         protected List<string> _transfered = new List<string>();
+        // One transfer job at a time: the jobs share _transferWaitHandler and _transfered.
+        private readonly object _transferLock = new object();
         private Dictionary<int, ITaskProvider> _tasks = new Dictionary<int, ITaskProvider>();
         private Dictionary<int, string> _completeTitles = new Dictionary<int, string>();
         private int _lastTaskIndex = 0;
@@ -307,12 +309,15 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
         {
             ThreadPool.QueueUserWorkItem(delegate(object o)
             {
-                TransferFromDevice(Plugin.DeviceHelper, GetDevConnectionInfo(episode.StorageType), new string[] { episode.Metadata.FilePath }, localFolder);
-                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                lock (_transferLock)
                 {
-                    _transfered.Clear();
-                    PlayFiles(new List<ItemPodcast> { episode });
-                }));
+                    TransferFromDevice(Plugin.DeviceHelper, GetDevConnectionInfo(episode.StorageType), new string[] { episode.Metadata.FilePath }, localFolder);
+                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        _transfered.Clear();
+                        PlayFiles(new List<ItemPodcast> { episode });
+                    }));
+                }
             });
         }
 
@@ -320,12 +325,15 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
         {
             ThreadPool.QueueUserWorkItem(delegate(object o)
             {
-                foreach (ItemPodcast episode in episodes)
+                lock (_transferLock)
                 {
-                    if (episode.Metadata != null)
-                        TransferFromDevice(Plugin.DeviceHelper, GetDevConnectionInfo(episode.StorageType), new string[] { episode.Metadata.FilePath }, folder);
+                    foreach (ItemPodcast episode in episodes)
+                    {
+                        if (episode.Metadata != null)
+                            TransferFromDevice(Plugin.DeviceHelper, GetDevConnectionInfo(episode.StorageType), new string[] { episode.Metadata.FilePath }, folder);
+                    }
+                    EndTransfer(transferEndCallback);
                 }
-                EndTransfer(transferEndCallback);
             });
         }
 
@@ -338,12 +346,15 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
         {
             ThreadPool.QueueUserWorkItem(delegate(object o)
             {
-                foreach (PodcastData data in collection)
+                lock (_transferLock)
                 {
-                    TransferFromDevice(deviceHelper, GetDeviceConnectionInfo(data, deviceHelper), GetChannelFiles(data),
-                        PathStringHelper.AppendPath(szTargetRoot, GetChannelFolderName(data)));
+                    foreach (PodcastData data in collection)
+                    {
+                        TransferFromDevice(deviceHelper, GetDeviceConnectionInfo(data, deviceHelper), GetChannelFiles(data),
+                            PathStringHelper.AppendPath(szTargetRoot, GetChannelFolderName(data)));
+                    }
+                    EndTransfer(transferEndCallback);
                 }
-                EndTransfer(transferEndCallback);
             });
         }
 
@@ -355,7 +366,10 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
             IDeviceInfo sourceDevice = Plugin.PluginHost.DeviceCenter.Devices[podcastDatas.SourceDeviceIndex];
             ThreadPool.QueueUserWorkItem(delegate(object o)
             {
-                SaveToDevice(podcastDatas.Datas, sourceDevice, conn, transferEndCallback);
+                lock (_transferLock)
+                {
+                    SaveToDevice(podcastDatas.Datas, sourceDevice, conn, transferEndCallback);
+                }
             });
         }
 

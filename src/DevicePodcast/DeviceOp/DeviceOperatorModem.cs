@@ -234,7 +234,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                         podcast.PodcastName = podcast.PodcastUrl;
                     }
                     podcast.XMLFilePath = PathStringHelper.AppendPath(devRootPath, localFolder.Name, xmlFile.Name);
-                    if (!podcast.ImageURL.ToString().Contains("http://"))
+                    if (!podcast.ImageURL.ToString().Contains("http://") && !podcast.ImageURL.ToString().Contains("https://"))
                         podcast.ImageURL = PathStringHelper.AppendPath(PathStringHelper.GetParent(podcast.XMLFilePath), podcast.ImageURL.ToString());
 
                     foreach (ItemPodcast episode in podcast.Children)
@@ -406,6 +406,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
         }
         public void ThreadDeleteItems(object obj)
         {
+            _deleteCanceled = false;
             int index = StartTask(Evvinor.Locale.Resources.Res.MSG_PodcastDele2, Evvinor.Locale.Resources.Res.MSG_PodcastDeleteComplete, Delete_Aborted);
 
             bool tmpIsNeedTreeView = _vm.IsNeedLoadDataInFileEvent;

@@ -332,7 +332,7 @@ namespace Evvinor.Plugin.DevicePodcast
             {
                 try
                 {
-                    ext = Path.GetExtension(requestUri);
+                    ext = Path.GetExtension(new Uri(requestUri).AbsolutePath);
                 }
                 catch (System.Exception err)
                 {
@@ -349,7 +349,7 @@ namespace Evvinor.Plugin.DevicePodcast
 
                 try
                 {
-                    ext = Path.GetExtension(rediectUri);
+                    ext = Path.GetExtension(new Uri(rediectUri).AbsolutePath);
                 }
                 catch (System.Exception err)
                 {

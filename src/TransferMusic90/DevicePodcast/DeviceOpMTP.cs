@@ -268,7 +268,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                     }
                     itemPodcast.XMLFilePath = PathStringHelper.AppendPath(devRootPath, dir.Name, xmlFile.Name);
 
-                    if (!itemPodcast.ImageURL.ToString().Contains(@"http://"))
+                    if (!itemPodcast.ImageURL.ToString().Contains(@"http://") && !itemPodcast.ImageURL.ToString().Contains(@"https://"))
                     {
                         itemPodcast.ImageURL =
                             PathStringHelper.AppendPath(PathStringHelper.GetParent(itemPodcast.XMLFilePath), itemPodcast.ImageURL);
@@ -449,6 +449,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
 
         public void ThreadDeleteItems(object obj)
         {
+            _deleteCanceled = false;
             int nTaskId = StartTask(Res.MSG_PodcastDele2, Res.MSG_PodcastDeleteComplete, new Action<ITaskProvider>(Delete_Aborted));
 
             bool NeedLoadDataInFileEventBeforeRun = _vm.IsNeedLoadDataInFileEvent;

@@ -156,7 +156,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
 
                                 podcast.XMLFilePath = fileInfo.FullName;
 
-                                if (!podcast.ImageURL.ToString().Contains("http://"))
+                                if (!podcast.ImageURL.ToString().Contains("http://") && !podcast.ImageURL.ToString().Contains("https://"))
                                 {
                                     podcast.ImageURL = PathStringHelper.AppendPath(PathStringHelper.GetParent(podcast.XMLFilePath), podcast.ImageURL);
                                 }
@@ -283,6 +283,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                     catch (Exception)
                     {
                         // Error
+                        handle.Set();
                     }
                 }
                 else
@@ -386,10 +387,17 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                         {
                             parentDir.Delete(true);
                         }
-                        catch (System.IO.IOException e)
+                        catch (Exception e)
                         {
                             PodcastLog.Log(e.StackTrace);
-                            System.IO.File.Delete(deleteItem.XMLFilePath);
+                            try
+                            {
+                                System.IO.File.Delete(deleteItem.XMLFilePath);
+                            }
+                            catch (Exception ex)
+                            {
+                                PodcastLog.Log(ex.StackTrace);
+                            }
                         }
                     }
                 }
@@ -413,7 +421,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                             {
                                 metaInfo.Delete();
                             }
-                            catch (System.IO.IOException e)
+                            catch (Exception e)
                             {
                                 PodcastLog.Log(e.StackTrace);
                             }

@@ -154,7 +154,13 @@ namespace Evvinor.Plugin.DevicePodcast
                 image.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() =>
                 {
                     // 실패 했을 경우 1회만 다시 다운로드 시도.
-                    image.UriSource = new Uri(image.UriSource.ToString(), UriKind.RelativeOrAbsolute);
+                    BitmapImage retryImage = new BitmapImage();
+                    retryImage.BeginInit();
+                    retryImage.CacheOption = BitmapCacheOption.OnLoad;
+                    retryImage.DownloadCompleted += new EventHandler(BitmapImageDownloadCompleted);
+                    retryImage.UriSource = new Uri(image.UriSource.ToString(), UriKind.RelativeOrAbsolute);
+                    retryImage.EndInit();
+                    hashTable[image.UriSource.OriginalString] = retryImage;
                 }));
             }
 
