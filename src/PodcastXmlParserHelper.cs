@@ -149,7 +149,7 @@ namespace Evvinor.Plugin.DevicePodcast
                 {
                     XmlNode newNode = postNew[node.Name];
                     if (newNode == null) continue;
-                    node.InnerText = postNew[node.Name].InnerText;
+                    node.InnerText = newNode.InnerText;
                 }
             }
             else

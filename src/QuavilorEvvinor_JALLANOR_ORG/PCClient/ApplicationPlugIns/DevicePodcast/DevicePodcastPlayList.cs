@@ -158,7 +158,7 @@ namespace Evvinor.Plugin.DevicePodcast
                     retryImage.BeginInit();
                     retryImage.CacheOption = BitmapCacheOption.OnLoad;
                     retryImage.DownloadCompleted += new EventHandler(BitmapImageDownloadCompleted);
-                    retryImage.UriSource = new Uri(image.UriSource.ToString(), UriKind.RelativeOrAbsolute);
+                    retryImage.UriSource = image.UriSource;
                     retryImage.EndInit();
                     hashTable[image.UriSource.OriginalString] = retryImage;
                 }));
