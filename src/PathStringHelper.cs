@@ -20,9 +20,7 @@ namespace Evvinor.Plugin.DevicePodcast
             if (!szPath.Contains('\\'))
                 return "";
 
-            string szReturn = szPath.Substring(0, szPath.LastIndexOf('\\'));
-
-            return szReturn;
+            return szPath.Substring(0, szPath.LastIndexOf('\\'));
         }
 
         public static string GetPathName(string szPath)

@@ -115,8 +115,7 @@ namespace Evvinor.Plugin.DevicePodcast
 
         private void DropAction(DropInfo dropInfo, IDeviceConnectionInfo conn)
         {
-            DropInfo curDropInfo = dropInfo;
-            DataObject doData = curDropInfo.Data as DataObject;
+            DataObject doData = dropInfo.Data as DataObject;
             if (doData == null)
             {
                 return;
@@ -168,8 +167,8 @@ namespace Evvinor.Plugin.DevicePodcast
                 return;
             }
 
-            double xRange = (dragInfo.VisualSourceItem as FrameworkElement).ActualWidth / 2.0;
-            double yRange = (dragInfo.VisualSourceItem as FrameworkElement).ActualHeight / 2.0;
+            double xRange = element.ActualWidth / 2.0;
+            double yRange = element.ActualHeight / 2.0;
 
             if (xDiff > xRange || yDiff > yRange)
             {

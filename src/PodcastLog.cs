@@ -22,9 +22,7 @@ namespace Evvinor.Plugin.DevicePodcast
 
         public static void Log(String strLog, params object[] args)
         {
-            String strFormat = String.Format(strLog, args);
-
-            Log(strFormat);
+            Log(String.Format(strLog, args));
         }
 
         private static bool IsPodcastLogMode()

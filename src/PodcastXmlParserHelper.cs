@@ -172,7 +172,7 @@ namespace Evvinor.Plugin.DevicePodcast
             doc.LastChild.AppendChild(doc.ImportNode(postNew, true));
 
             string folderName = PodcastDownloadAgent.ConvertAvailableFileName(channelInfo.Title);
-            string xmlPath = ((PluginBase)devicePodcastVM.Plugin).PluginHost.EnvironVar.DefaultPodcastFolder.TrimEnd('\\') + "\\" + folderName + "\\" + folderName + ".xml";
+            string xmlPath = devicePodcastVM.Plugin.PluginHost.EnvironVar.DefaultPodcastFolder.TrimEnd('\\') + "\\" + folderName + "\\" + folderName + ".xml";
             if (!Directory.Exists(Path.GetDirectoryName(xmlPath)))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(xmlPath));
@@ -241,7 +241,7 @@ namespace Evvinor.Plugin.DevicePodcast
                 doc.LastChild.AppendChild(doc.ImportNode(postNew, true));
             }
             string folderName = PodcastDownloadAgent.ConvertAvailableFileName(channelInfo.Title);
-            string xmlPath = ((PluginBase)devicePodcastVM.Plugin).PluginHost.EnvironVar.DefaultPodcastFolder.TrimEnd('\\') + "\\" + folderName + "\\" + folderName + ".xml";
+            string xmlPath = devicePodcastVM.Plugin.PluginHost.EnvironVar.DefaultPodcastFolder.TrimEnd('\\') + "\\" + folderName + "\\" + folderName + ".xml";
             if (!Directory.Exists(Path.GetDirectoryName(xmlPath)))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(xmlPath));

@@ -34,7 +34,7 @@ namespace Evvinor.Plugin.DevicePodcast
         {
             get
             {
-                ItemPodcast ip = ((List<ItemPodcast>)Source)[CurrentIndex] as ItemPodcast;
+                ItemPodcast ip = ((List<ItemPodcast>)Source)[CurrentIndex];
                 if (null == ip.Metadata)
                     return string.Empty;
 
@@ -46,8 +46,7 @@ namespace Evvinor.Plugin.DevicePodcast
         {
             get
             {
-                ItemPodcast ip = ((List<ItemPodcast>)Source)[CurrentIndex] as ItemPodcast;
-                return ip;
+                return ((List<ItemPodcast>)Source)[CurrentIndex];
             }
         }
 
@@ -58,9 +57,7 @@ namespace Evvinor.Plugin.DevicePodcast
                 if(CurrentIndex + 1 > LastIndex)
                     return null;
                 
-                ItemPodcast ip = ((List<ItemPodcast>)Source)[CurrentIndex + 1] as ItemPodcast;
-                
-                return ip;
+                return ((List<ItemPodcast>)Source)[CurrentIndex + 1];
             }
         }
 
@@ -71,8 +68,7 @@ namespace Evvinor.Plugin.DevicePodcast
                 if (CurrentIndex - 1 < FirstIndex)
                     return null;
 
-                ItemPodcast ip = ((List<ItemPodcast>)Source)[CurrentIndex - 1] as ItemPodcast;
-                return ip;
+                return ((List<ItemPodcast>)Source)[CurrentIndex - 1];
             }
         }
 

@@ -396,15 +396,15 @@ namespace Evvinor.Plugin.DevicePodcast
             {
                 if (this.PluginHost.Player.PlayListProvider.GetType().Equals(typeof(DevicePodcastPlayList)))
                 {
-                    MenuItem mFileMenu = this.PluginHost.MainMenu.GetCategorySubMenu(Evvinor.Locale.Resources.Res.MNU_View, Evvinor.Locale.Resources.Res.MNU_MoveToPlayingPodcast);
+                    MenuItem mViewMenu = this.PluginHost.MainMenu.GetCategorySubMenu(Evvinor.Locale.Resources.Res.MNU_View, Evvinor.Locale.Resources.Res.MNU_MoveToPlayingPodcast);
 
-                    if (mFileMenu != null)
+                    if (mViewMenu != null)
                     {
-                        if (mFileMenu.Command == null)
+                        if (mViewMenu.Command == null)
                         {
                             PluginHost.MainMenu.SetMenuCommand(Evvinor.Locale.Resources.Res.MNU_View, Evvinor.Locale.Resources.Res.MNU_MoveToPlayingPodcast, VM.GoToPlayingPodcastCommand);
                         }
-                        else if (mFileMenu.Command != null && (!mFileMenu.Command.Equals(VM.GoToPlayingPodcastCommand)))
+                        else if (mViewMenu.Command != null && (!mViewMenu.Command.Equals(VM.GoToPlayingPodcastCommand)))
                         {
                             PluginHost.MainMenu.SetMenuCommand(Evvinor.Locale.Resources.Res.MNU_View, Evvinor.Locale.Resources.Res.MNU_MoveToPlayingPodcast, VM.GoToPlayingPodcastCommand);
                         }
@@ -589,8 +589,7 @@ namespace Evvinor.Plugin.DevicePodcast
         {
             try
             {
-                DevicePodcastMainView mainVIeww = new DevicePodcastMainView();
-                MainView = mainVIeww;
+                MainView = new DevicePodcastMainView();
 
             }
             catch (Exception ex)
@@ -633,7 +632,7 @@ namespace Evvinor.Plugin.DevicePodcast
 
             if (view != null)
             {
-                GridView column_header_list = ((ListView)view.ui_listview).View as GridView;
+                GridView column_header_list = view.ui_listview.View as GridView;
                 if (column_header_list != null)
                 {
                     if (Evvinor.Plugin.Properties.Settings.Default.ColumnHeaders != null && Evvinor.Plugin.Properties.Settings.Default.ColumnHeaderSize != null)

@@ -340,16 +340,16 @@ namespace Evvinor.Plugin.DevicePodcast
                 }
             }
 
-            string rediectUri = string.Empty;
+            string redirectUri = string.Empty;
 
 			// 만일 확장자가 없거나, HasExtension이 애매할 시, ...temp.mp3, http://....w_temp.3gp 같은 문자열의 경우 Redirect Test 후, extension 추출
             if (String.IsNullOrEmpty(ext))
             {
-                rediectUri = GetResponseUri(requestUri);
+                redirectUri = GetResponseUri(requestUri);
 
                 try
                 {
-                    ext = Path.GetExtension(new Uri(rediectUri).AbsolutePath);
+                    ext = Path.GetExtension(new Uri(redirectUri).AbsolutePath);
                 }
                 catch (System.Exception err)
                 {
@@ -447,9 +447,7 @@ namespace Evvinor.Plugin.DevicePodcast
                 string fileExtension = fileInfo.Extension;
                 string pathWithNoExt = allPath.Substring(0, allPath.Length - fileExtension.Length);
 
-                string resultFilePath = ConvertToAvailableFileLength(pathWithNoExt, fileExtension);
-
-                return resultFilePath;
+                return ConvertToAvailableFileLength(pathWithNoExt, fileExtension);
             }
             catch (System.Exception e)
             {
