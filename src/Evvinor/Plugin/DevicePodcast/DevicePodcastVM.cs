@@ -39,7 +39,6 @@ namespace Evvinor.Plugin.DevicePodcast
 
         private bool InitDeviceCommunication()
         {
-            string TempFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Templates);
             this.DeviceOperator = DeviceOperatorBase.CreateInstance(this);
             if (this.DeviceOperator == null)
             {
@@ -215,9 +214,9 @@ namespace Evvinor.Plugin.DevicePodcast
                         {
                             if (episode.Metadata != null)
                             {
-                                string PodcastFineName = episode.Metadata.FileName.Trim();
+                                string fileName = episode.Metadata.FileName.Trim();
                                 if (PlayingEpisode != null && PlayingEpisode.Metadata != null
-                                    && PlayingEpisode.Metadata.FileName.Trim().Equals(PodcastFineName))
+                                    && PlayingEpisode.Metadata.FileName.Trim().Equals(fileName))
                                 {
                                     episode.PlayState = PlayingEpisode.PlayState;
                                     PlayingEpisode = episode;
@@ -575,18 +574,17 @@ namespace Evvinor.Plugin.DevicePodcast
         {
             foreach (ItemPodcast podcast in this.Podcasts)
             {
-                int iPodcastID = podcast.ID;
-                if (iPodcastID.Equals(id))
+                if (podcast.ID.Equals(id))
                 {
                     return podcast;
                 }
                 else if (bFindRecursive == true)
                 {
-                    foreach (ItemBase episode in podcast.Children)
+                    foreach (ItemPodcast episode in podcast.Children)
                     {
                         if (episode.ID.Equals(id))
                         {
-                            return (ItemPodcast)episode;
+                            return episode;
                         }
                     }
                 }
@@ -728,7 +726,7 @@ namespace Evvinor.Plugin.DevicePodcast
                             if (episode.Metadata != null)
                             {
                                 iTotalfileSize += episode.Metadata.FileSize;
-                                if (episode.PodcastClass.Equals("Audio"))
+                                if (episode.PodcastClass.Equals(PodcastClass.Audio))
                                 {
                                     iTotalPlayTime += ((AudioMetadata)episode.Metadata).Duration;
                                 }
@@ -749,7 +747,7 @@ namespace Evvinor.Plugin.DevicePodcast
                                 if (episode.Metadata != null)
                                 {
                                     iTotalfileSize += episode.Metadata.FileSize;
-                                    if (episode.PodcastClass.Equals("Audio"))
+                                    if (episode.PodcastClass.Equals(PodcastClass.Audio))
                                     {
                                         iTotalPlayTime += ((AudioMetadata)episode.Metadata).Duration;
                                     }
@@ -775,7 +773,7 @@ namespace Evvinor.Plugin.DevicePodcast
                             if (episode.Metadata != null)
                             {
                                 iTotalfileSize += episode.Metadata.FileSize;
-                                if (episode.PodcastClass.Equals("Audio"))
+                                if (episode.PodcastClass.Equals(PodcastClass.Audio))
                                 {
                                     iTotalPlayTime += ((AudioMetadata)episode.Metadata).Duration;
                                 }
@@ -794,7 +792,7 @@ namespace Evvinor.Plugin.DevicePodcast
                             if (podcast.Metadata != null)
                             {
                                 iTotalfileSize += podcast.Metadata.FileSize;
-                                if (podcast.PodcastClass.Equals("Audio"))
+                                if (podcast.PodcastClass.Equals(PodcastClass.Audio))
                                 {
                                     iTotalPlayTime += ((AudioMetadata)podcast.Metadata).Duration;
                                 }
@@ -809,7 +807,7 @@ namespace Evvinor.Plugin.DevicePodcast
             }
 
             string szCount = string.Format("{0:N0}", iTotalPodcastCnt);
-            string szFileSize = this.Plugin.PluginHost.MetadataManager.GetFileSizeString((long)iTotalfileSize);
+            string szFileSize = this.Plugin.PluginHost.MetadataManager.GetFileSizeString(iTotalfileSize);
             if (iTotalPlayTime == 0)
             {
                 StatusBarMessage = string.Format(Res.MSG_ContentsInfoPodcast, szCount)
@@ -817,7 +815,7 @@ namespace Evvinor.Plugin.DevicePodcast
             }
             else
             {
-                string szPlayTime = this.Plugin.PluginHost.MetadataManager.GetPlayLengthString((long)iTotalPlayTime);
+                string szPlayTime = this.Plugin.PluginHost.MetadataManager.GetPlayLengthString(iTotalPlayTime);
 
                 StatusBarMessage = string.Format(Res.MSG_ContentsInfoPodcast, szCount)
                     + string.Format(", {0}, {1}", szPlayTime, szFileSize);
@@ -862,9 +860,7 @@ namespace Evvinor.Plugin.DevicePodcast
 
         public bool LoadGridViewCommand_CanExecute(object sender)
         {
-            bool canExecute = this.IsNeedReLoad;
-
-            return canExecute;
+            return this.IsNeedReLoad;
         }
 
         private RelayCommand _LoadCancelCommand;
@@ -887,10 +883,7 @@ namespace Evvinor.Plugin.DevicePodcast
         {
             PodcastLog.Log("LoadCancelCommand_Execute");
 
-            string deviceName = Res.MSG_PodcastLaodList;
-            deviceName = string.Format(deviceName, this.CheckedDeviceName);
-
-            this.LoadCanceledViewText = deviceName;
+            this.LoadCanceledViewText = string.Format(Res.MSG_PodcastLaodList, this.CheckedDeviceName);
             this.LoadCanceled = true;
         }
 
@@ -2759,9 +2752,7 @@ namespace Evvinor.Plugin.DevicePodcast
         public bool GetPodcastExpand(int nPodcastID)
         {
             ItemPodcast podcast = this.FindItemByID(nPodcastID, false);
-            bool bExpand = podcast.IsExpanded;
-
-            return bExpand;
+            return podcast.IsExpanded;
         }
         public bool ExpandPodcast(int nPodcastID, bool bExpand)
         {
@@ -2995,9 +2986,9 @@ namespace Evvinor.Plugin.DevicePodcast
             feedTask.Completed += new FeedComplete(feedTaskCompleted);
             this.downloadHelper.AsyncFeedRss(feedTask);
         }
-        private void feedTaskCompleted(object obj, PodcastFeedTask args)
+        private void feedTaskCompleted(object sender, PodcastFeedTask task)
         {
-            CurrentServiceDownload.ChannelInfoFeedCompleted = args.ChannelInfo;
+            CurrentServiceDownload.ChannelInfoFeedCompleted = task.ChannelInfo;
             if (CurrentServiceDownload.ChannelInfoFeedCompleted == null)
             {
                 PodcastLog.Log("[feedTask_Completed] - ChannelInfo Null Error");
