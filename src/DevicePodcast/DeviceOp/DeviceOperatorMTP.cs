@@ -47,10 +47,10 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
             DirectoryInfo rootInfo = new DirectoryInfo(localXmlsRoot);
             if(rootInfo.Exists)
             {
-                DirectoryInfo[] storageNames = rootInfo.GetDirectories();
-                foreach (var storageName in storageNames)
+                DirectoryInfo[] storageDirs = rootInfo.GetDirectories();
+                foreach (var storageDir in storageDirs)
                 {
-                    var dirs = storageName.GetDirectories();
+                    var dirs = storageDir.GetDirectories();
                     foreach (var dir in dirs)
                     {
                         FileInfo[] xmls = dir.GetFiles(@"*.xml");
@@ -158,11 +158,11 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                         DirectoryInfo localStorageFolder = new DirectoryInfo(szTarget);
                         if (!localStorageFolder.Exists) localStorageFolder.Create();
 
-                        string pathName = GetDevRootPath(conn);
+                        string devRootPath = GetDevRootPath(conn);
                         Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {
                             Plugin.DeviceHelper.UploadFolder(conn, 
-                                pathName, 
+                                devRootPath, 
                                 szTarget, 
                                 @"xml,jpg", 
                                 new ExecCallback(CopyXMLFileCallback), 
@@ -268,7 +268,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                     }
                     itemPodcast.XMLFilePath = PathStringHelper.AppendPath(devRootPath, dir.Name, xmlFile.Name);
 
-                    if (!itemPodcast.ImageURL.ToString().Contains(@"http://") && !itemPodcast.ImageURL.ToString().Contains(@"https://"))
+                    if (!itemPodcast.ImageURL.Contains(@"http://") && !itemPodcast.ImageURL.Contains(@"https://"))
                     {
                         itemPodcast.ImageURL =
                             PathStringHelper.AppendPath(PathStringHelper.GetParent(itemPodcast.XMLFilePath), itemPodcast.ImageURL);
@@ -295,7 +295,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                                 PodcastLog.Log("_episodeNeedMetadata = episode");
                                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                                 {
-                                    Plugin.DeviceHelper.GetMetaDataForMTP(conn, szMediaFile, new ExecCallback(MetadataeCallback));
+                                    Plugin.DeviceHelper.GetMetaDataForMTP(conn, szMediaFile, new ExecCallback(MetadataCallback));
                                 }));
                                 
 
@@ -321,11 +321,11 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
             PodcastLog.Log("ParsePodcastXMLFiles(-)");
         }
 
-        private bool MetadataeCallback(CallbackInfo info)
+        private bool MetadataCallback(CallbackInfo info)
         {
             if (info.Status == CallStatus.Running)
             {
-                Evvinor.Interface.Device.IMetaDataInfo_ metaInfo = info.MetaDataInfo as Evvinor.Interface.Device.IMetaDataInfo_;
+                Evvinor.Interface.Device.IMetaDataInfo_ metaInfo = info.MetaDataInfo;
                 _episodeNeedMetadata.Metadata = CreateMetadata(_episodeNeedMetadata.PodcastClass, ref metaInfo);
 
                 _episodeNeedMetadata = null;
@@ -347,11 +347,11 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
             return true;
         }
 
-        private MetadataBase CreateMetadata(string p, ref Evvinor.Interface.Device.IMetaDataInfo_ metaInfo)
+        private MetadataBase CreateMetadata(string podcastClass, ref Evvinor.Interface.Device.IMetaDataInfo_ metaInfo)
         {
             if (metaInfo.Duration == 0 && OldPodcasts != null && OldPodcasts.Count > 0)
             {
-                string filePathInList = @"\" + metaInfo.SourcePath.TrimStart(new char[] { @"\"[0] });
+                string filePathInList = @"\" + metaInfo.SourcePath.TrimStart(new char[] { '\\' });
                 MetadataBase metadata = GetMetadataFromOldPodcasts(filePathInList);
                 if (metadata != null)
                 {
@@ -359,7 +359,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                 }
             }
 
-            if (p.Equals(@"Audio"))
+            if (podcastClass.Equals(PodcastClass.Audio))
             {
                 var audioMetadata = new AudioMetadata();
 
@@ -375,7 +375,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                 audioMetadata.FileSize = metaInfo.FileSize;
                 audioMetadata.TrackNo = metaInfo.TrackNumber;
                 audioMetadata.Duration = metaInfo.Duration;
-                audioMetadata.FilePath = @"\" + metaInfo.SourcePath.TrimStart(new char[] { @"\"[0] });
+                audioMetadata.FilePath = @"\" + metaInfo.SourcePath.TrimStart(new char[] { '\\' });
                 audioMetadata.FileName = PathStringHelper.GetPathName(audioMetadata.FilePath);
                 audioMetadata.BitRate = metaInfo.Bitrate;
                 audioMetadata.SamplingRate = metaInfo.Samplingrate;
@@ -391,7 +391,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                 videoMetadata.Codec = metaInfo.VideoCodec;
                 videoMetadata.FileSize = metaInfo.FileSize;
                 videoMetadata.Duration = metaInfo.Duration;
-                videoMetadata.FilePath = @"\" + metaInfo.SourcePath.TrimStart(new char[] { @"\"[0] });
+                videoMetadata.FilePath = @"\" + metaInfo.SourcePath.TrimStart(new char[] { '\\' });
                 videoMetadata.FileName = PathStringHelper.GetPathName(videoMetadata.FilePath);
 
                 return videoMetadata;
@@ -468,9 +468,9 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                     Podcasts.Remove(podcast);
 
                     ////////////////////////////PC쪽 파일 제거///////////////////////////////////////////
-                    string deviceXmlPath = podcast.GetLocalXMLPath(Plugin.DeviceHelper.DeviceName);
+                    string localXmlPath = podcast.GetLocalXMLPath(Plugin.DeviceHelper.DeviceName);
                     string deviceXmlPathParent = PathStringHelper.GetParent(podcast.XMLFilePath);
-                    DirectoryInfo dirInfo = new DirectoryInfo(PathStringHelper.GetParent(deviceXmlPath));
+                    DirectoryInfo dirInfo = new DirectoryInfo(PathStringHelper.GetParent(localXmlPath));
                     if (dirInfo.Exists)
                     {
                         try
@@ -480,7 +480,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                         catch (IOException e)
                         {
                             PodcastLog.Log(e.StackTrace);
-                            File.Delete(deviceXmlPath);
+                            File.Delete(localXmlPath);
                         }
                     }
 
@@ -493,7 +493,6 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                 }
                 else//에피소드 삭제
                 {
-                    Action deletePodcastMediaFileAction = null;
                     {
                         ItemPodcast parentChannel = podcast.Parent;
                         parentChannel.Children.Remove(podcast);//Paretn에서 child 제거
@@ -534,9 +533,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                         if (!localMediaFile.Equals(string.Empty))
                         {
                             _waitHandle.Reset();
-                            Dispatcher mainDispatcher = Application.Current.Dispatcher;
-                            if (deletePodcastMediaFileAction == null)
-                                deletePodcastMediaFileAction = () =>
+                            Action deletePodcastMediaFileAction = () =>
                                 {
                                     FileInfo localMediaInfo = new FileInfo(localMediaFile);
                                     if (localMediaInfo.Exists)
@@ -554,7 +551,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                                     Plugin.DeviceHelper.Delete(GetDevConnectionInfo(podcast.StorageType), podcast.Metadata.FilePath, null, new ExecCallback(DeletePodcastProgress));
 
                                 };
-                            mainDispatcher.BeginInvoke(deletePodcastMediaFileAction);
+                            Application.Current.Dispatcher.BeginInvoke(deletePodcastMediaFileAction);
                             _waitHandle.WaitOne(10000);
                         }
                     }
@@ -625,7 +622,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
 
         private void GetMetadataWithPlay(ref ItemPodcast item, string localFilePath)
         {
-            if (item.PodcastClass.Equals("Audio"))
+            if (item.PodcastClass.Equals(PodcastClass.Audio))
             {
                 AudioMetadata oldMetaData = item.Metadata as AudioMetadata;
                 if (oldMetaData.Duration != 0)

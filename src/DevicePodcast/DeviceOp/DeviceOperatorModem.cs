@@ -48,16 +48,16 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
 
             if (diBaseLocalPath.Exists)
             {
-                DirectoryInfo[] arTempDevice = diBaseLocalPath.GetDirectories();
-                DirectoryInfo[] arTempStorageChild;
+                DirectoryInfo[] arStorageDir = diBaseLocalPath.GetDirectories();
+                DirectoryInfo[] arChannelDir;
                 FileInfo[] arTempFile;
 
-                foreach (DirectoryInfo device in arTempDevice)
+                foreach (DirectoryInfo storageDir in arStorageDir)
                 {
-                    arTempStorageChild = device.GetDirectories();
-                    foreach (DirectoryInfo storage in arTempStorageChild)
+                    arChannelDir = storageDir.GetDirectories();
+                    foreach (DirectoryInfo channelDir in arChannelDir)
                     {
-                        arTempFile = storage.GetFiles("*.xml");
+                        arTempFile = channelDir.GetFiles("*.xml");
                         foreach (FileInfo file in arTempFile)
                         {
                             file.Delete();
@@ -234,16 +234,16 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                         podcast.PodcastName = podcast.PodcastUrl;
                     }
                     podcast.XMLFilePath = PathStringHelper.AppendPath(devRootPath, localFolder.Name, xmlFile.Name);
-                    if (!podcast.ImageURL.ToString().Contains("http://") && !podcast.ImageURL.ToString().Contains("https://"))
-                        podcast.ImageURL = PathStringHelper.AppendPath(PathStringHelper.GetParent(podcast.XMLFilePath), podcast.ImageURL.ToString());
+                    if (!podcast.ImageURL.Contains("http://") && !podcast.ImageURL.Contains("https://"))
+                        podcast.ImageURL = PathStringHelper.AppendPath(PathStringHelper.GetParent(podcast.XMLFilePath), podcast.ImageURL);
 
                     foreach (ItemPodcast episode in podcast.Children)
                     {
                         if (_vm.LoadCanceled)
                             break;
                         string folderFullPath = PathStringHelper.GetParent(xmlFile.FullName);
-                        string folderDevicePath = PathStringHelper.GetPathName(folderFullPath);
-                        string mediaFilePath = PathStringHelper.AppendPath(devRootPath, folderDevicePath, episode.MediaFileName);
+                        string folderName = PathStringHelper.GetPathName(folderFullPath);
+                        string mediaFilePath = PathStringHelper.AppendPath(devRootPath, folderName, episode.MediaFileName);
 
                         int extensionIndex = episode.MediaFileName.LastIndexOf('.');
                         string mediaFileName = (extensionIndex < 0 ? episode.MediaFileName : episode.MediaFileName.Substring(0, extensionIndex)) + ".*";
@@ -277,9 +277,9 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
             PodcastLog.Log("ParsePodcastXMLFiles(-)");
         }
 
-        private MetadataBase CreateMetadata(string p, FileInfo_ fileInfo)
+        private MetadataBase CreateMetadata(string podcastClass, FileInfo_ fileInfo)
         {
-            if (p.Equals(Evvinor.Plugin.DevicePodcast.Model.PodcastClass.Audio))
+            if (podcastClass.Equals(Evvinor.Plugin.DevicePodcast.Model.PodcastClass.Audio))
             {
                 AudioMetadata metadata = new AudioMetadata();
                 metadata.Year = fileInfo.ModifiedTime.Year;
@@ -305,11 +305,11 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
 
             StreamReader reader = file.OpenText();
             StringBuilder sb = new StringBuilder();
-            string temp = null;
+            string line = null;
 
-            while ((temp = reader.ReadLine()) != null)
+            while ((line = reader.ReadLine()) != null)
             {
-                sb.Append(temp);
+                sb.Append(line);
                 sb.Append("\r\n");
             }
             reader.Close();
@@ -344,8 +344,8 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                     return;
                 }
 
-                string deviceXMLPath = PathStringHelper.GetParent(episode.Metadata.FilePath);
-                string deviceMediaFilePath = this.Plugin.DeviceHelper.IsExistFileInDevice(conn, deviceXMLPath, episode.Metadata.FileName, false, false);
+                string deviceMediaFolder = PathStringHelper.GetParent(episode.Metadata.FilePath);
+                string deviceMediaFilePath = this.Plugin.DeviceHelper.IsExistFileInDevice(conn, deviceMediaFolder, episode.Metadata.FileName, false, false);
                 if (string.IsNullOrEmpty(deviceMediaFilePath))
                 {
                     if (_vm.PopupRefreshDeviceInfo())
@@ -409,7 +409,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
             _deleteCanceled = false;
             int index = StartTask(Evvinor.Locale.Resources.Res.MSG_PodcastDele2, Evvinor.Locale.Resources.Res.MSG_PodcastDeleteComplete, Delete_Aborted);
 
-            bool tmpIsNeedTreeView = _vm.IsNeedLoadDataInFileEvent;
+            bool prevNeedLoadData = _vm.IsNeedLoadDataInFileEvent;
             _vm.IsNeedLoadDataInFileEvent = false;
 
             List<ItemPodcast> deleteItems = obj as List<ItemPodcast>;
@@ -450,7 +450,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                 }
                 else
                 {
-                    ItemPodcast parent = podcast.Parent as ItemPodcast;
+                    ItemPodcast parent = podcast.Parent;
                     parent.Children.Remove(podcast);
 
                     _waitHandle.Reset();
@@ -492,7 +492,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                 SetTaskProgress(index, (completedCount * 100) / deleteItems.Count);
             }
 
-            _vm.IsNeedLoadDataInFileEvent = tmpIsNeedTreeView;
+            _vm.IsNeedLoadDataInFileEvent = prevNeedLoadData;
 
             EndTask(index, !_deleteCanceled, Evvinor.Locale.Resources.Res.MSG_PodcastDeleteComplete, Delete_Aborted);
             _vm.RefreshDataTableForThread();
@@ -541,7 +541,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                                 IDeviceConnectionInfo conInfo = GetDeviceConnectionInfo(podcastData, helper);
                                 List<string> listSource = new List<string>();
                                 string szChannelXml = podcastData.ChannelXMLPath;
-                                string szChannelPath = podcastData.ChannelImagePath;
+                                string szChannelImagePath = podcastData.ChannelImagePath;
 
                                 string szLastFolder = PathStringHelper.GetPathName(PathStringHelper.GetParent(szChannelXml));
                                 string localPath = PathStringHelper.AppendPath(szTargetRoot, szLastFolder);
@@ -551,7 +551,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                                     di.Create();
 
                                 listSource.Add(szChannelXml);
-                                listSource.Add(szChannelPath);
+                                listSource.Add(szChannelImagePath);
                                 listSource.AddRange(podcastData.PostMediaPaths);
 
                                 _transferWaitHandler.Reset();

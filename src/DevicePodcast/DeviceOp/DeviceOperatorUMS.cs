@@ -33,7 +33,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
 
         public override void PlayEpisodes(List<ItemPodcast> episodes)
         {
-            ItemPodcast itemPodcast = episodes[0] as ItemPodcast;
+            ItemPodcast itemPodcast = episodes[0];
             if (null == itemPodcast.Metadata)
             {
                 EvvinorMessageBox.Show(Res.MSG_ErrFindFile);
@@ -156,7 +156,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
 
                                 podcast.XMLFilePath = fileInfo.FullName;
 
-                                if (!podcast.ImageURL.ToString().Contains("http://") && !podcast.ImageURL.ToString().Contains("https://"))
+                                if (!podcast.ImageURL.Contains("http://") && !podcast.ImageURL.Contains("https://"))
                                 {
                                     podcast.ImageURL = PathStringHelper.AppendPath(PathStringHelper.GetParent(podcast.XMLFilePath), podcast.ImageURL);
                                 }
@@ -169,17 +169,17 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                                     MetadataBase metadata = null;
                                     if (File.Exists(strFilePath))
                                     {
-                                        if (episode.PodcastClass.Equals("Audio"))
+                                        if (episode.PodcastClass.Equals(PodcastClass.Audio))
                                         {
                                             AudioMetadata am = null;
                                             Plugin.PluginHost.MetadataManager.GetAudioMetadata(strFilePath, out am);
                                             metadata = am;
                                         }
-                                        else if (episode.PodcastClass.Equals("Video"))
+                                        else if (episode.PodcastClass.Equals(PodcastClass.Video))
                                         {
-                                            VideoMetadata vm = null;
-                                            Plugin.PluginHost.MetadataManager.GetVideoMetadata(strFilePath, out vm);
-                                            metadata = vm;
+                                            VideoMetadata videoMeta = null;
+                                            Plugin.PluginHost.MetadataManager.GetVideoMetadata(strFilePath, out videoMeta);
+                                            metadata = videoMeta;
                                         }
 
                                         if (null == metadata && !Plugin.PluginHost.MyfreeCodecChecker.MyfreeCodecInstalled())
@@ -204,26 +204,26 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                                     }
                                     else
                                     {
-                                        string strTemp = (strFilePath.LastIndexOf('.') >= 0) ? strFilePath.Substring(0, strFilePath.LastIndexOf('.')) : strFilePath;
-                                        strTemp = PathStringHelper.GetPathName(strTemp);
+                                        string strBaseName = (strFilePath.LastIndexOf('.') >= 0) ? strFilePath.Substring(0, strFilePath.LastIndexOf('.')) : strFilePath;
+                                        strBaseName = PathStringHelper.GetPathName(strBaseName);
 
                                         DirectoryInfo dirInfo = new DirectoryInfo(PathStringHelper.GetParent(strFilePath));
 
-                                        FileInfo[] found = dirInfo.GetFiles(strTemp + ".*");
-                                        foreach (FileInfo info2 in found)
+                                        FileInfo[] found = dirInfo.GetFiles(strBaseName + ".*");
+                                        foreach (FileInfo foundFile in found)
                                         {
-                                            if (episode.PodcastClass.Equals("Audio"))
+                                            if (episode.PodcastClass.Equals(PodcastClass.Audio))
                                             {
                                                 AudioMetadata am = null;
-                                                Plugin.PluginHost.MetadataManager.GetAudioMetadata(info2.FullName, out am);
+                                                Plugin.PluginHost.MetadataManager.GetAudioMetadata(foundFile.FullName, out am);
                                                 metadata = am;
                                                 break;
                                             }
-                                            else if (episode.PodcastClass.Equals("Video"))
+                                            else if (episode.PodcastClass.Equals(PodcastClass.Video))
                                             {
-                                                VideoMetadata vm = null;
-                                                Plugin.PluginHost.MetadataManager.GetVideoMetadata(info2.FullName, out vm);
-                                                metadata = vm;
+                                                VideoMetadata videoMeta = null;
+                                                Plugin.PluginHost.MetadataManager.GetVideoMetadata(foundFile.FullName, out videoMeta);
+                                                metadata = videoMeta;
                                                 break;
                                             }
                                         }
@@ -340,7 +340,7 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
 
             string filePath = itemPodcast.Metadata.FilePath;
 
-            DevicePodcastPlayList lp = (DevicePodcastPlayList)GetPlaylistProvider();
+            DevicePodcastPlayList lp = GetPlaylistProvider();
             lp.CurrentIndex = lp.GetIndexOf(itemPodcast);
 
             Plugin.Player.PlayListProvider = lp;
@@ -403,8 +403,8 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
                 }
                 else
                 {
-                    ItemPodcast p_podcast = deleteItem.Parent;
-                    p_podcast.Children.Remove(deleteItem);
+                    ItemPodcast parentPodcast = deleteItem.Parent;
+                    parentPodcast.Children.Remove(deleteItem);
 
                     // xml 파일 삭제
                     string xmlFilePath = deleteItem.XMLFilePath;
