@@ -382,7 +382,7 @@ namespace Evvinor.Plugin.DevicePodcast
             }
 
             // 프리뷰로 재생 끝나면 Stopped가 autoplaymonitor에서 플레이버튼클릭->openCommand->played순서가 되어 VM.open부터 실행하도록 trick
-            PodcastLog.Log("Player_Played MediaType: {0}", new object[] { obj.MediaType });
+            PodcastLog.Log("Player_Played MediaType: {0}", obj.MediaType);
             if (obj.MediaType == EMediaType.Unknown)
                 return;
 
@@ -421,7 +421,7 @@ namespace Evvinor.Plugin.DevicePodcast
             if (Player.OwnerPlugin != this)
                 return;
 
-            PodcastLog.Log("Player_Paused :exctption -{0}", new object[] { obj.Source });
+            PodcastLog.Log("Player_Paused :exctption -{0}", obj.Source);
 
             VM.Pause();
         }
@@ -434,7 +434,7 @@ namespace Evvinor.Plugin.DevicePodcast
             if (Player.OwnerPlugin != this)
                 return;
 
-            PodcastLog.Log("Player_Stopped :exctption -{0}", new object[] { obj.Source });
+            PodcastLog.Log("Player_Stopped :exctption -{0}", obj.Source);
 
             VM.Player_Stopped(obj);
 
@@ -452,7 +452,7 @@ namespace Evvinor.Plugin.DevicePodcast
             if (Player.OwnerPlugin != this)
                 return;
 
-            PodcastLog.Log("Player_Failed :exctption -{0}", new object[] { e.Message });
+            PodcastLog.Log("Player_Failed :exctption -{0}", e.Message);
         }
 
         private void Player_NextItemPlayed(IPlayListControl arg1, string arg2)
@@ -463,7 +463,7 @@ namespace Evvinor.Plugin.DevicePodcast
             if (Player.OwnerPlugin != this)
                 return;
 
-            PodcastLog.Log("Player_NextItemPlayed :arg2 -{0}", new object[] { arg2 });
+            PodcastLog.Log("Player_NextItemPlayed :arg2 -{0}", arg2);
 
             DevicePodcastPlayList plist = arg1.PlayListProvider as DevicePodcastPlayList;
             if (plist == null)
@@ -496,7 +496,7 @@ namespace Evvinor.Plugin.DevicePodcast
             if (Player.OwnerPlugin != this)
                 return;
 
-            PodcastLog.Log("Player_PrevItemPlayed :arg2 -{0}", new object[] { arg2 });
+            PodcastLog.Log("Player_PrevItemPlayed :arg2 -{0}", arg2);
 
             DevicePodcastPlayList plist = arg1.PlayListProvider as DevicePodcastPlayList;
             if (plist == null)
@@ -529,7 +529,7 @@ namespace Evvinor.Plugin.DevicePodcast
             if (Player.OwnerPlugin != this)
                 return;
 
-            PodcastLog.Log("Player_PrevItemPlayed :arg2 -{0} arg3 -{1}", new object[] { arg2, arg3 });
+            PodcastLog.Log("Player_PrevItemPlayed :arg2 -{0} arg3 -{1}", arg2, arg3);
         }
 
         private void Player_RepeatTypeChanged(IPlayerControl obj, RepeatTypeEnum repeatType)
@@ -540,7 +540,7 @@ namespace Evvinor.Plugin.DevicePodcast
             if (Player.OwnerPlugin != this)
                 return;
 
-            PodcastLog.Log("Player_PrevItemPlayed :repeatType - {0} ", new object[] { repeatType });
+            PodcastLog.Log("Player_PrevItemPlayed :repeatType - {0} ", repeatType);
 
             if (Player.OwnerPlugin == this)
             {

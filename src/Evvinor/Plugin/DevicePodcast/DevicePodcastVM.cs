@@ -1275,12 +1275,12 @@ namespace Evvinor.Plugin.DevicePodcast
                     this._sortColumn = value;
                     this._sortAsc = true;
                 }
-                this.SetSortStatusDictionary(this._sortColumn, this._sortAsc);
+                this.SetSortStatus(this._sortColumn, this._sortAsc);
                 this.RefreshDataTable();
             }
         }
 
-        private void SetSortStatusDictionary(string key, bool? isAsc)
+        private void SetSortStatus(string key, bool? isAsc)
         {
             this.PodcastNameSortType = null;
             this.PodcastClassSortType = null;
