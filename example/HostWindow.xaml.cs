@@ -176,7 +176,11 @@ namespace DevicePodcast.Example
         {
             foreach (DevicePodcastPlugin plugin in this._plugins)
             {
-                plugin.IsReadyToClose();
+                if (!plugin.IsReadyToClose())
+                {
+                    e.Cancel = true;
+                    return;
+                }
             }
             if (this._shown != null)
             {

@@ -29,7 +29,7 @@ namespace Evvinor.Plugin.DevicePodcast
             string szParent = GetParent(szPath);
             if (szParent.Length == 0) return szPath;
 
-            szPath = szPath.Replace(szParent, "");
+            szPath = szPath.Substring(szParent.Length);
             szPath = szPath.TrimStart('\\');
 
             return szPath;
@@ -39,7 +39,8 @@ namespace Evvinor.Plugin.DevicePodcast
         {
             string newPath = path;
 
-            newPath = newPath.Replace(oldParent, "");
+            if (newPath.StartsWith(oldParent, StringComparison.Ordinal))
+                newPath = newPath.Substring(oldParent.Length);
 
             newPath = AppendPath(newParent, newPath);
             return newPath;

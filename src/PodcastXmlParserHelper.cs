@@ -76,8 +76,9 @@ namespace Evvinor.Plugin.DevicePodcast
                 }
                 return xmlFileList;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                PodcastLog.Log("[DevicePodcast : GetPodcastXmlFileList] " + e.Message);
                 return xmlFileList;
             }
         }
@@ -109,8 +110,9 @@ namespace Evvinor.Plugin.DevicePodcast
                 }
                 return xmlFileList;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                PodcastLog.Log("[DevicePodcast : GetPodcastXmlFileList] " + e.Message);
                 return xmlFileList;
             } 
         }

@@ -139,6 +139,13 @@ public class ModelTests
     }
 
     [Fact]
+    public void PathHelperTakesOnlyTheLeadingParent()
+    {
+        Assert.Equal("Tech.xml", PathStringHelper.GetPathName(@"Tech\Tech.xml"));
+        Assert.Equal(@"E:\Podcast\Tech\Podcast Talk.mp3", PathStringHelper.ChangeParent(@"\Podcast", @"E:\Podcast", @"\Podcast\Tech\Podcast Talk.mp3"));
+    }
+
+    [Fact]
     public void ContainsMatchesNameOrDescriptionIgnoringCaseAndChannelByEpisode()
     {
         ItemPodcast channel = Channel(1, Episode("Rust Weekly", 1, 1), Episode("Go Daily", 1, 1));

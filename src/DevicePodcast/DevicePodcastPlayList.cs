@@ -104,7 +104,7 @@ namespace Evvinor.Plugin.DevicePodcast
                         //포함되어져 있으면 통신으로 달아주고
                         if (item.Parent.ImageURL.ToLower().Contains("http://"))
                         {
-                            int index = item.Parent.ImageURL.IndexOf("http://");
+                            int index = item.Parent.ImageURL.IndexOf("http://", StringComparison.OrdinalIgnoreCase);
                             if (index >= 0)
                             {
                                 newImageUrl = item.Parent.ImageURL.Substring(index, item.Parent.ImageURL.Length - index);
@@ -154,6 +154,7 @@ namespace Evvinor.Plugin.DevicePodcast
                     retryImage.BeginInit();
                     retryImage.CacheOption = BitmapCacheOption.OnLoad;
                     retryImage.DownloadCompleted += new EventHandler(BitmapImageDownloadCompleted);
+                    retryImage.DownloadFailed += (s, args) => hashTable.Remove(image.UriSource.OriginalString);
                     retryImage.UriSource = image.UriSource;
                     retryImage.EndInit();
                     hashTable[image.UriSource.OriginalString] = retryImage;

@@ -335,7 +335,12 @@ namespace Evvinor.Plugin.DevicePodcast
             Player.Played -= Player_Played;
             Player.PlayButtonClicked -= Player_PlayButtonClicked; ;
             Player.Paused -= Player_Paused;
-
+            Player.Stopped -= Player_Stopped;
+            Player.Failed -= Player_Failed;
+            Player.NextItemPlayed -= Player_NextItemPlayed;
+            Player.PrevItemPlayed -= Player_PrevItemPlayed;
+            Player.SpecificItemPlayed -= Player_SpecificItemPlayed;
+            Player.RepeatTypeChanged -= Player_RepeatTypeChanged;
 
             _bSetPlayEvent = false;
         }

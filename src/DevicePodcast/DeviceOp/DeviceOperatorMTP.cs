@@ -425,15 +425,16 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
         private ItemPodcast MakePodcastFromFile(EStorageType eMemType, FileInfo file, ref int LUID)
         {
             ItemPodcast itemPodcast = null;
-            StreamReader reader = file.OpenText();
             StringBuilder buffer = new StringBuilder();
             string szLine = null;
-            while ((szLine = reader.ReadLine()) != null)
+            using (StreamReader reader = file.OpenText())
             {
-                buffer.Append(szLine);
-                buffer.Append("\r\n");
+                while ((szLine = reader.ReadLine()) != null)
+                {
+                    buffer.Append(szLine);
+                    buffer.Append("\r\n");
+                }
             }
-            reader.Close();
 
             itemPodcast = PodcastXMLParseHelper.ParseItemPodcast(buffer.ToString(), ref LUID);
 

@@ -303,16 +303,17 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
         {
             ItemPodcast ret = null;
 
-            StreamReader reader = file.OpenText();
             StringBuilder sb = new StringBuilder();
             string line = null;
 
-            while ((line = reader.ReadLine()) != null)
+            using (StreamReader reader = file.OpenText())
             {
-                sb.Append(line);
-                sb.Append("\r\n");
+                while ((line = reader.ReadLine()) != null)
+                {
+                    sb.Append(line);
+                    sb.Append("\r\n");
+                }
             }
-            reader.Close();
 
             ret = PodcastXMLParseHelper.ParseItemPodcast(sb.ToString(), ref LUID);
             if (ret == null)

@@ -309,15 +309,16 @@ namespace Evvinor.Plugin.DevicePodcast.DeviceOp
             UTF-8으로 읽어주지 않으면 다국어 표시시에 문자가 깨진다.
             UTF-8으로 세팅하면 깨짐. 기본(null) 적용시는 표시됨.
             */
-            StreamReader readXmlStreamReader = file.OpenText();
             StringBuilder sbResult = new StringBuilder();
             string readLine = null;
-            while ((readLine = readXmlStreamReader.ReadLine()) != null)
+            using (StreamReader readXmlStreamReader = file.OpenText())
             {
-                sbResult.Append(readLine);
-                sbResult.Append("\r\n");
+                while ((readLine = readXmlStreamReader.ReadLine()) != null)
+                {
+                    sbResult.Append(readLine);
+                    sbResult.Append("\r\n");
+                }
             }
-            readXmlStreamReader.Close();
             dItemPodcast = PodcastXMLParseHelper.ParseItemPodcast(sbResult.ToString(), ref LUID);
 
             if (dItemPodcast == null)

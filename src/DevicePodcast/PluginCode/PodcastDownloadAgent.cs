@@ -26,6 +26,7 @@ namespace Evvinor.Plugin.DevicePodcast
         DevicePodcastVM devicePodcastVM { get { return (DevicePodcastVM)_devicePodcastVM; } set { _devicePodcastVM = value; } }
 
         List<PodcastDownloadTask> _standbyDownloadTask = new List<PodcastDownloadTask>();
+        List<PodcastDownloadTask> _downloadTasks = new List<PodcastDownloadTask>();
 
         public bool ExistDownloadingFile()
         {
@@ -51,6 +52,7 @@ namespace Evvinor.Plugin.DevicePodcast
                 task.DownloadFileCompleted += new AsyncCompletedEventHandler(WebClient_DownloadFileAsyncCompleted);
 
                 _standbyDownloadTask.Add(task);
+                _downloadTasks.Add(task);
             }
 
         }
@@ -597,6 +599,16 @@ namespace Evvinor.Plugin.DevicePodcast
                         DownloadPostCompletedHandler handler = (DownloadPostCompletedHandler)data;
                         DownloadPostCompleted -= handler;
                     }
+                }
+
+                foreach (PodcastDownloadInfo standbyPost in standbyPostQueue.ToArray())
+                {
+                    OnPostInfoDownloadCanceled(standbyPost.PostInfo, EventArgs.Empty);
+                }
+                foreach (PodcastDownloadTask task in _downloadTasks)
+                {
+                    task.WebClient.CancelAsync();
+                    task.WebClient.Dispose();
                 }
 
                 IsDispose = true;

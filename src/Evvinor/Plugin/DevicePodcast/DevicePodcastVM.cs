@@ -277,7 +277,6 @@ namespace Evvinor.Plugin.DevicePodcast
                                 if (isThisFile)
                                 {
                                     podcast.IsExpanded = true;
-                                    break;
                                 }
                             }
                         }
@@ -2992,6 +2991,7 @@ namespace Evvinor.Plugin.DevicePodcast
             if (CurrentServiceDownload.ChannelInfoFeedCompleted == null)
             {
                 PodcastLog.Log("[feedTask_Completed] - ChannelInfo Null Error");
+                StartRequestNextChannelFeed();
                 return;
             }
             StartDownloadEpisode(CurrentServiceDownload.ChannelInfoFeedCompleted);
@@ -3040,6 +3040,7 @@ namespace Evvinor.Plugin.DevicePodcast
                 }
                 else
                 {
+                    StartRequestNextChannelFeed();
                     return;
                 }
             }
