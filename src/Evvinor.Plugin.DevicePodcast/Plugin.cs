@@ -72,12 +72,6 @@ namespace Evvinor.Plugin.DevicePodcast
                 
 
                 UnSetPlayerHandler();
-                Player.Stopped -= Player_Stopped;
-                Player.Failed -= Player_Failed;
-                Player.NextItemPlayed -= Player_NextItemPlayed;
-                Player.PrevItemPlayed -= Player_PrevItemPlayed;
-                Player.SpecificItemPlayed -= Player_SpecificItemPlayed;
-                Player.RepeatTypeChanged -= Player_RepeatTypeChanged;
 
                 _player = null;
             }
